@@ -1,7 +1,3 @@
-using Welbeza.Common;
-using Welbeza.Common.Error;
-using Welbeza.Common.BusinessObject;
-using Welbeza.XMLManager;
 using Welbeza.DataAccessLayer;
 
 using Welbeza;

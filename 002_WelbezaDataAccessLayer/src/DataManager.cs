@@ -1,0 +1,37 @@
+namespace Welbeza.DataAccessLayer
+{
+    /// <summary>
+    /// The data access handle an object manager works through: the tenant it serves.
+    /// </summary>
+    public class DataManager
+    {
+        #region PUBLIC VARIABLES
+
+        public string TenantName;
+
+        #endregion
+
+        #region CONSTRUCTORS
+
+        public DataManager(string TenantName)
+        {
+            this.TenantName = TenantName;
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// The reading side of a data manager; object managers only take it as a constructor argument.
+    /// </summary>
+    public class DataManagerReader
+    {
+    }
+
+    /// <summary>
+    /// The writing side of a data manager; object managers only take it as a constructor argument.
+    /// </summary>
+    public class DataManagerWriter
+    {
+    }
+}
