@@ -1,13 +1,16 @@
 namespace Welbeza.DataAccessLayer
 {
     /// <summary>
-    /// The data access handle an object manager works through: the tenant it serves.
+    /// The data access handle an object manager works through: the tenant it serves and the
+    /// repository that keeps the tenant's XML field values.
     /// </summary>
     public class DataManager
     {
         #region PUBLIC VARIABLES
 
         public string TenantName;
+
+        public IXMLRepository XMLRepository;
 
         #endregion
 
@@ -16,6 +19,7 @@ namespace Welbeza.DataAccessLayer
         public DataManager(string TenantName)
         {
             this.TenantName = TenantName;
+            XMLRepository = new XMLRepository(TenantName);
         }
 
         #endregion
