@@ -5,7 +5,7 @@ using Welbeza;
 
 namespace Welbeza.DataAccessLayer
 {
-    public class SQLQueryProcessor:QueryProcessor
+    public partial class SQLQueryProcessor:QueryProcessor
     {
 
 
@@ -279,11 +279,8 @@ namespace Welbeza.DataAccessLayer
                     // today is in January.
                     intStartMonth = dtToday.Day;
                     date2 = dtToday.AddDays(-intStartMonth);
-                    // AddMonths clamps the day to the length of the target month. Because of that,
-                    // the start date produced after the +1 day depends on the lengths of both
-                    // preceding months, not only on the previous month.
-                    date1 = date2.AddMonths(-1);
-                    date1 = date1.AddDays(1);
+                    // The start is the first day of that month.
+                    date1 = date2.AddDays(1 - date2.Day);
                     sbMacroFilterExpression.AppendFormat("<EXPRESSION>{0}</EXPRESSION>", FieldName);
                     sbMacroFilterExpression.Append("<OPERATOR>" + strOperator + "</OPERATOR>");
                     sbMacroFilterExpression.Append("<EXPRESSIONVALUE>");
@@ -305,15 +302,14 @@ namespace Welbeza.DataAccessLayer
                     sbMacroFilterExpression.Append("</VALUE>");
                     sbMacroFilterExpression.Append("</EXPRESSIONVALUE>");
                     break;
-                // The start is computed with the same three steps as LAST_MONTH. The upper bound
-                // is the end of today, so the range spans from the start of the previous month
-                // through today.
+                // The start is the first day of the previous month, as in LAST_MONTH. The upper
+                // bound is the end of today, so the range spans from the start of the previous
+                // month through today.
                 case ("LAST_MONTH_TO_DATE"):
                     strOperator = "INRANGE";
                     intStartMonth = dtToday.Day;
                     date1 = dtToday.AddDays(-intStartMonth);
-                    date1 = date1.AddMonths(-1);
-                    date1 = date1.AddDays(1);
+                    date1 = date1.AddDays(1 - date1.Day);
                     sbMacroFilterExpression.AppendFormat("<EXPRESSION>{0}</EXPRESSION>", FieldName);
                     sbMacroFilterExpression.Append("<OPERATOR>" + strOperator + "</OPERATOR>");
                     sbMacroFilterExpression.Append("<EXPRESSIONVALUE>");

@@ -1,15 +1,13 @@
 using System;
 using System.Text;
 using System.Data.SqlClient;
-using Welbeza.VO;
 using Microsoft.Data.SqlXml;
-using Common;
 using System.Xml;
 using Welbeza;
 
 namespace Welbeza.DataAccessLayer
 {
-    public class SQLQueryProcessor : QueryProcessor
+    public partial class SQLQueryProcessor : QueryProcessor
     {
         /// <summary>
         /// Turns a date keyword into a FILTER element and hands it to PrepareDateFilterEx with the
@@ -276,15 +274,13 @@ namespace Welbeza.DataAccessLayer
                     break;
 
                 // Subtracting the full day count lands on the last day of the previous month,
-                // which becomes the end bound. The start is then found by going one month back
-                // from that day and one day forward. For example, on 10 Feb 2024: 31 Jan, then 31
-                // Dec 2023, then 1 Jan 2024, giving the range 1 Jan to 31 Jan.
+                // which becomes the end bound. The start is the first day of that month. For
+                // example, on 10 Feb 2024 the range is 1 Jan to 31 Jan.
                 case "LAST_MONTH":
                     LSelectedSearchOperator = "INRANGE";
                     LDaysCount = LTodayDate.Day;
                     LSecondDate = LTodayDate.AddDays(-(LDaysCount));
-                    LFirstDate = LSecondDate.AddMonths(-1);
-                    LFirstDate = LFirstDate.AddDays(1);
+                    LFirstDate = LSecondDate.AddDays(1 - LSecondDate.Day);
 
                     LFilterString.AppendFormat("<EXPRESSION>{0}</EXPRESSION>" +
                                               "<OPERATOR>INRANGE</OPERATOR>" +
@@ -316,8 +312,7 @@ namespace Welbeza.DataAccessLayer
                     LSelectedSearchOperator = "INRANGE";
                     LDaysCount = LTodayDate.Day;
                     LFirstDate = LTodayDate.AddDays(-(LDaysCount));
-                    LFirstDate = LFirstDate.AddMonths(-1);
-                    LFirstDate = LFirstDate.AddDays(1);
+                    LFirstDate = LFirstDate.AddDays(1 - LFirstDate.Day);
                     LFilterString.AppendFormat("<EXPRESSION>{0}</EXPRESSION>" +
                                                "<OPERATOR>INRANGE</OPERATOR>" +
                                                "<EXPRESSIONVALUE>" +

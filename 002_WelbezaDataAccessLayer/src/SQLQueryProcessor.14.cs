@@ -51,6 +51,7 @@ namespace Welbeza.DataAccessLayer
                     rError = new OMError(OMErrorCodes.OMEC_DAL_FILTER_COMBINATION_IS_EMPTY,
                                         "Filter Combination is Invalid", OMErrorObjectType.OMEOT_NSEARCH, "NSearch",
                                         OMErrorType.OMET_COMMON, null, null);
+                    return rError;
                 }
 
                 tmpError = ParseFilterCombination(strFilterComb, ref strFilterComb1);

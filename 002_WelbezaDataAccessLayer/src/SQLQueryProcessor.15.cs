@@ -32,7 +32,7 @@ namespace Welbeza.DataAccessLayer
             string[] strArray = null;
             try
             {
-                OMError error3 = base.ReadByRelationShipNameEx(HierarchyObj.m_RelationshipName, ref node);
+                OMError error3 = ReadByRelationShipNameEx(HierarchyObj.m_RelationshipName, ref node);
                 if (null != error3)
                 {
                     error = new OMError(OMErrorCodes.QueryFailed, error3.ErrorMessage, error3.ObjectType, error3.ObjectTypeName, error3.ErrorType, error3.ExceptionObject, error3.ErrorXML);

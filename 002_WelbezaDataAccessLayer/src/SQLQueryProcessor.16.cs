@@ -60,7 +60,7 @@ namespace Welbeza.DataAccessLayer
                     return ErrorObj;
                 }
 
-                ErrorObj = GetUniqueId(out UniquId);
+                ErrorObj = GetUniqueId(ref UniquId);
                 if (ErrorObj != null)
                 {
                     return ErrorObj;
@@ -79,14 +79,14 @@ namespace Welbeza.DataAccessLayer
 
                     QueryString.AppendFormat("DECLARE {0} TABLE ", TableVariableName);
                     QueryString.Append("(FILTEREDOBJID NUMERIC) ");
-                    ErrorObj = ReadTypeDetails(HierarchyObj.m_ObjectType, HierarchyObj.m_ObjectTypeID, out TypeDetailsNode);
+                    ErrorObj = ReadTypeDetails(HierarchyObj.m_ObjectType, HierarchyObj.m_ObjectTypeID, ref TypeDetailsNode);
                     if (ErrorObj != null)
                     {
                         return ErrorObj;
                     }
 
                     StrBuildObj = new StringBuilder();
-                    ErrorObj = GetFilterString(HierarchyObj.m_TableName, FilterCollectionObj, out StrBuildObj, out TypeDetailsNode, IsSelfReferenced);
+                    ErrorObj = GetFilterString(HierarchyObj.m_TableName, FilterCollectionObj, ref StrBuildObj, ref TypeDetailsNode, IsSelfReferenced);
                     
                     if (ErrorObj != null)
                     {
@@ -95,7 +95,7 @@ namespace Welbeza.DataAccessLayer
 
                     if (FilterCollectionObj.m_IsINOptimized)
                     {
-                        ErrorObj = GetUniqueId(out UniquId);
+                        ErrorObj = GetUniqueId(ref UniquId);
                         if (ErrorObj != null)
                         {
                             return ErrorObj;
@@ -150,7 +150,7 @@ namespace Welbeza.DataAccessLayer
 
                     StrBuildObj = new StringBuilder();
 
-                    ErrorObj = ReadByRelationShipNameEx(RelationshipName, out TypeDetailsNode);
+                    ErrorObj = ReadByRelationShipNameEx(RelationshipName, ref TypeDetailsNode);
 
                     if (ErrorObj != null)
                     { 
@@ -236,7 +236,7 @@ namespace Welbeza.DataAccessLayer
                         FilterBaseTypeName = "RelatedFacet";
                     }
 
-                    ErrorObj = ReadTypeDetails(FilterTypeName, FilterTypeID, out TypeDetailsNode);
+                    ErrorObj = ReadTypeDetails(FilterTypeName, FilterTypeID, ref TypeDetailsNode);
                     if (ErrorObj != null)
                     {
                         return ErrorObj;
@@ -289,7 +289,7 @@ namespace Welbeza.DataAccessLayer
                         }
 
                         StrBuildObj = new StringBuilder();
-                        ErrorObj = GetFilterString(FilterTypeName, FilterCollectionObj, out StrBuildObj, out TypeDetailsNode, false);  
+                        ErrorObj = GetFilterString(FilterTypeName, FilterCollectionObj, ref StrBuildObj, ref TypeDetailsNode, false);  
 
                         if (ErrorObj != null)
                         {
@@ -344,7 +344,7 @@ namespace Welbeza.DataAccessLayer
 
                         StrBuildObj = new StringBuilder();
 
-                        ErrorObj = GetFilterString(FilterTypeName, FilterCollectionObj, out StrBuildObj, out TypeDetailsNode, false);
+                        ErrorObj = GetFilterString(FilterTypeName, FilterCollectionObj, ref StrBuildObj, ref TypeDetailsNode, false);
                     
                         if (ErrorObj != null)
                         {
@@ -366,7 +366,7 @@ namespace Welbeza.DataAccessLayer
 
                         StrBuildObj = new StringBuilder();
 
-                        ErrorObj = GetFilterString(FilterTypeName, FilterCollectionObj, out StrBuildObj, out TypeDetailsNode, false);
+                        ErrorObj = GetFilterString(FilterTypeName, FilterCollectionObj, ref StrBuildObj, ref TypeDetailsNode, false);
 
                         if (ErrorObj != null)
                         {
@@ -389,7 +389,7 @@ namespace Welbeza.DataAccessLayer
 
                         StrBuildObj = new StringBuilder();
 
-                        ErrorObj = GetFilterString(FilterTypeName, FilterCollectionObj, out StrBuildObj, out TypeDetailsNode, false);
+                        ErrorObj = GetFilterString(FilterTypeName, FilterCollectionObj, ref StrBuildObj, ref TypeDetailsNode, false);
 
                         if (ErrorObj != null)
                         {

@@ -34,7 +34,7 @@ namespace Welbeza.DataAccessLayer
                 //read the RELATIONSHIPTYPE field in ALOM_RELATIONSHIPTYPES for the RELATIONSHIPNAME passed as input parameter
                 try
                 {
-                    objOMError = ReadRecord("RELATIONSHIPTYPE", "ALOM_RELATIONSHIPTYPES", null, out strRelationshipType);
+                    objOMError = ReadRecord("RELATIONSHIPTYPE", "ALOM_RELATIONSHIPTYPES", null, ref strRelationshipType);
 
                     if (objOMError != null)
                         return objOMError;

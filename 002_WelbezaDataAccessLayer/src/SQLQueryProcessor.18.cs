@@ -369,10 +369,8 @@ namespace Welbeza.DataAccessLayer
                         // across a year boundary in January.
                         DayNo = FieldDate.Day;
                         EndDate = FieldDate.AddDays(-DayNo);
-                        // The start is found by stepping one month back from that end date and
-                        // then forward one day.
-                        StartDate = EndDate.AddMonths(-1);
-                        StartDate = StartDate.AddDays(1);
+                        // The start is the first day of that end date's month.
+                        StartDate = EndDate.AddDays(1 - EndDate.Day);
 
                         OutuputFilterXML.AppendFormat("<FIELDNAME>{0}</FIELDNAME>", FieldName);
                         OutuputFilterXML.Append("<OPERATOR>INRANGE</OPERATOR>");
@@ -411,8 +409,7 @@ namespace Welbeza.DataAccessLayer
                         // current day, so the range spans from the previous month up to today.
                         DayNo = FieldDate.Day;
                         StartDate = FieldDate.AddDays(-DayNo);
-                        StartDate = StartDate.AddMonths(-1);
-                        StartDate = StartDate.AddDays(1);
+                        StartDate = StartDate.AddDays(1 - StartDate.Day);
                         OutuputFilterXML.AppendFormat("<FIELDNAME>{0}</FIELDNAME>", FieldName);
                         OutuputFilterXML.Append("<OPERATOR>INRANGE</OPERATOR>");
                         OutuputFilterXML.Append("<FIELDVALUE>");
@@ -957,8 +954,9 @@ namespace Welbeza.DataAccessLayer
            
             // Assigning InnerXml parses the built fragment as the children of FILTER. FieldName
             // and the navigation path text are inserted as they are, so markup characters in them
-            // affect how the fragment parses.
-            FilterNode.InnerXml = OutuputFilterXML.ToString();
+            // affect how the fragment parses. FIELDVALUE becomes the EXPRESSIONVALUE that
+            // PrepareDateFilter reads the values from.
+            FilterNode.InnerXml = OutuputFilterXML.ToString().Replace("FIELDVALUE>", "EXPRESSIONVALUE>");
 
             // The result is whatever PrepareDateFilter builds from the field name, the operator
             // value and the filled FILTER node. This method adds nothing after that call.

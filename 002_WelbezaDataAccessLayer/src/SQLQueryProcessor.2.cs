@@ -548,7 +548,7 @@ namespace Welbeza.DataAccessLayer
 										System.Xml.XPath.XPathDocument ObjXPathDoc = new
 												System.Xml.XPath.XPathDocument(OutputXMLReader, System.Xml.XmlSpace.Preserve);
 
-										string strPlainXMLXsl = Welbeza.ALCommon.GetInstallationDir() + @"Binaries\PlainXML.xslt";
+										string strPlainXMLXsl = System.IO.Path.Combine(Welbeza.ALCommon.GetInstallationDir(), "Binaries", "PlainXML.xslt");
 										System.Xml.Xsl.XslTransform Transform = new
 												System.Xml.Xsl.XslTransform();
 

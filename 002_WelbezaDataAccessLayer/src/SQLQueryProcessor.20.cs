@@ -443,11 +443,6 @@ namespace Welbeza.DataAccessLayer
                                     }
                                 }
                             }
-                            // This removes the ", " left after the last item in each list, and the
-                            // insert column list is then closed.
-                            selectQuery = selectQuery.Remove(selectQuery.LastIndexOf(","));
-                            insertQuery = insertQuery.Remove(insertQuery.LastIndexOf(","));
-                            insertQuery = insertQuery + ")";
 
 
 
@@ -679,6 +674,11 @@ namespace Welbeza.DataAccessLayer
                         default:
                             break;
                     }
+                    // This removes the ", " left after the last item in each list, and the
+                    // insert column list is then closed.
+                    selectQuery = selectQuery.Remove(selectQuery.LastIndexOf(","));
+                    insertQuery = insertQuery.Remove(insertQuery.LastIndexOf(","));
+                    insertQuery = insertQuery + ")";
                     // The data procedure runs in this order: truncate first, so the ODS table is
                     // emptied before it is reloaded, then INSERT (columns) (SELECT ... FROM ...).
                     // The assembly and association joins come before the related-object joins

@@ -5,9 +5,7 @@ using System.Xml;
 using System.Security.Cryptography;
 using System.Data.SqlClient;
 using System.Collections.Specialized;
-using Welbeza.DataAccessLayerExtensions;
 using System.Xml.Schema;
-using Welbeza.RepositoryAccess;
 namespace Welbeza.DataAccessLayer
 {
     public partial class SQLQueryProcessor : QueryProcessor

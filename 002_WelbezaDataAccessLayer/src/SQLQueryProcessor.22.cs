@@ -173,15 +173,6 @@ namespace Welbeza.DataAccessLayer
         }
 
         /// <summary>
-        /// Brackets the name and doubles any closing bracket, e.g. a]b becomes [a]b]] , so the name
-        /// cannot end the identifier early.
-        /// </summary>
-        private static string QuoteIdentifier(string name)
-        {
-            return "[" + name.Replace("]", "]]") + "]";
-        }
-
-        /// <summary>
         /// Quotes each dot-separated part, first unwrapping a part already in brackets so it is not
         /// bracketed twice, e.g. dbo.[T] becomes [dbo].[T]. A dot inside a bracketed part is still
         /// treated as a separator.

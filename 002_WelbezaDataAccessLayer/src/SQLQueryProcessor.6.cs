@@ -8,11 +8,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using Microsoft.SqlServer.Server;
 using Microsoft.Data.SqlXml;
-using Welbeza.Common;
-using Welbeza.DataAccessLayer.SQLOperators;
-using Welbeza.ExceptionHandling;
-using Welbeza.ALCommon;
-using Welbeza.PerfKitController;
 
 namespace Welbeza.DataAccessLayer
 {
@@ -390,23 +385,23 @@ namespace Welbeza.DataAccessLayer
                                             }
                                         }
                                     }
+                                    // This runs for every filter on this relationship, including those
+                                    // after the first, using the alias set by the first filter.
+                                    omError = GetFilterString(relatedAliasName, filter, ref sbtmp, ref tableDefinitionNode, false);
+                                    if (omError != null)
+                                        return omError;
+                                    // The key combines relationship, alias and field. Conditions on
+                                    // the same field are joined with OR, while different keys are
+                                    // later combined by PrepareWhereClause. For example, two filters
+                                    // on STATUS give "A OR B".
+                                    if (whereClauseList.ContainsKey(tablename + "." + relatedAliasName + "." + filter.m_FieldName))
+                                    {
+                                        fieldCriteria = whereClauseList[tablename + "." + relatedAliasName + "." + filter.m_FieldName].ToString();
+                                        sbtmp.AppendFormat(" OR {0}", fieldCriteria);
+                                        whereClauseList.Remove(tablename + "." + relatedAliasName + "." + filter.m_FieldName);
+                                    }
+                                    whereClauseList.Add(tablename + "." + relatedAliasName + "." + filter.m_FieldName, sbtmp);
                                 }
-                                // This runs for every filter on this relationship, including those
-                                // after the first, using the alias set by the first filter.
-                                omError = GetFilterString(relatedAliasName, filter, ref sbtmp, ref tableDefinitionNode, false);
-                                if (omError != null)
-                                    return omError;
-                                // The key combines relationship, alias and field. Conditions on
-                                // the same field are joined with OR, while different keys are
-                                // later combined by PrepareWhereClause. For example, two filters
-                                // on STATUS give "A OR B".
-                                if (whereClauseList.ContainsKey(tablename + "." + relatedAliasName + "." + filter.m_FieldName))
-                                {
-                                    fieldCriteria = whereClauseList[tablename + "." + relatedAliasName + "." + filter.m_FieldName].ToString();
-                                    sbtmp.AppendFormat(" OR {0}", fieldCriteria);
-                                    whereClauseList.Remove(tablename + "." + relatedAliasName + "." + filter.m_FieldName);
-                                }
-                                whereClauseList.Add(tablename + "." + relatedAliasName + "." + filter.m_FieldName, sbtmp);
                             }
                         }
                         if (HierarchyObj.m_IsRelatedEntity)
@@ -453,9 +448,9 @@ namespace Welbeza.DataAccessLayer
                             return omError;
                     }
                 }
-                // When a filter combination is used, the text is returned without the join prefix
-                // or the WHERE keyword.
-                if (!string.IsNullOrEmpty(HierarchyObj.m_FilterCombination))
+                // When a filter combination is used (two or more filters), the text is returned
+                // without the join prefix or the WHERE keyword.
+                if (!string.IsNullOrEmpty(HierarchyObj.m_FilterCombination) && HierarchyObj.FilterCollectionList.Count > 1)
                 {
                     ReturnFilterClause = whereClause.ToString();
                 }

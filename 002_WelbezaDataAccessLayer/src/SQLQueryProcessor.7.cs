@@ -476,7 +476,7 @@ namespace Welbeza.DataAccessLayer
                                 bigIntDesVal = Convert.ToDecimal(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='2']").InnerText);
 
                                 FilterClause.AppendFormat(" {0} {1} {2} AND {3} ", (TableAliasName + "." + TempFilterObj.m_FieldName), strOperator, strVariable, strVariable1);
-                                TempFilterObj.m_FieldDataType = "DECIMAL";
+                                TempFilterObj.m_FieldDataType = "DECIMAL(30,4)";
                                 TempFilterObj.m_FieldValueParameterized.Add(intDesVal.ToString());
                                 TempFilterObj.m_FieldValueParameterized.Add(bigIntDesVal.ToString());
                                 TempFilterObj.m_ParameterizedVariables.Add(strVariable);
@@ -487,7 +487,7 @@ namespace Welbeza.DataAccessLayer
                             {
                                 strVariable = GetNextParameterizedVariable();
                                 FilterClause.AppendFormat("{0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName), strOperator, strVariable);
-                                TempFilterObj.m_FieldDataType = "DECIMAL";
+                                TempFilterObj.m_FieldDataType = "DECIMAL(30,4)";
                                 TempFilterObj.m_FieldValueParameterized.Add(intDesVal.ToString());
                                 TempFilterObj.m_ParameterizedVariables.Add(strVariable);
 
@@ -590,7 +590,7 @@ namespace Welbeza.DataAccessLayer
                             strExpressionType = xmlExpValNode.InnerText.Trim();
                             if (strOperator.Trim().ToUpper() == "IS" || strOperator.Trim().ToUpper() == "IS NOT")
                             {
-                                FilterClause.AppendFormat("{0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName + "_C"), strOperator, strVariable);
+                                FilterClause.AppendFormat("{0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName + "_C"), strOperator, "NULL");
                                 // The filter object's field name is changed in place to the column
                                 // it now targets. Processing the same object again would add a
                                 // second suffix.
@@ -600,8 +600,8 @@ namespace Welbeza.DataAccessLayer
                             {
                                 FilterClause.AppendFormat("{0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName + "_C"), strOperator, strVariable);
                                 TempFilterObj.m_FieldName = TempFilterObj.m_FieldName + "_C";
-                                // Currency codes are bound as NVARCHAR(25) in an N literal. For IS
-                                // and IS NOT, the raw value is bound without quotes.
+                                // Currency codes are bound as NVARCHAR(25) in an N literal. IS and
+                                // IS NOT compare with the literal NULL.
                                 strExpressionType = 'N'+"''" + strExpressionType + "''";
                             }
                             TempFilterObj.m_FieldDataType = "NVARCHAR(25)";
@@ -635,7 +635,7 @@ namespace Welbeza.DataAccessLayer
                                     strVariable = GetNextParameterizedVariable();
                                     xmlExpValNode = xmlExpNode.SelectSingleNode("VALUE");
                                     strExpressionType = xmlExpValNode.InnerText.Trim();
-                                    FilterClause.AppendFormat("{0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName + "_A"), strOperator, strVariable);
+                                    FilterClause.AppendFormat("{0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName + "_A"), strOperator, "NULL");
                                     TempFilterObj.m_FieldName = TempFilterObj.m_FieldName + "_A";
                                     TempFilterObj.m_FieldDataType = "MONEY";
                                     TempFilterObj.m_FieldValueParameterized.Add(strExpressionType);

@@ -57,7 +57,7 @@ namespace Welbeza.DataAccessLayer
                 //We are directly inserting into the table variable so that we get the ids in insertion order. This is to ensure that sorting is done correctly
                 if (HierarchyObj.m_FilterCombination == null || HierarchyObj.m_FilterCombination == "")
                     TEInsertQuery.Append(" INSERT INTO @TEOBJECT (FILTEREDOBJID) ");
-                if (HierarchyObj.m_FilterCombination != null && HierarchyObj.FilterCollectionList.Count == 1)
+                else if (HierarchyObj.FilterCollectionList.Count == 1)
                     TEInsertQuery.Append(" INSERT INTO @TEOBJECT (FILTEREDOBJID) ");
 
                 if (HierarchyObj.m_DoPaging)

@@ -223,7 +223,7 @@ namespace Welbeza.DataAccessLayer
                 opToReturn = opError;
             }
         Cleanup:
-            return opToReturn;
+            return opToReturn ?? opError;
         }
 
         public override OMError PrepareDynamicSQL_Scalar(ref NSearchCommon NSearchCommonObj, ref StringBuilder DynamicSQL)
@@ -356,7 +356,7 @@ namespace Welbeza.DataAccessLayer
                 opToReturn = opError;
             }
         Cleanup:
-            return opToReturn;
+            return opToReturn ?? opError;
         }
 
         private string PrepareJoinQueries(ref StringBuilder SB_DynamicQuery)
@@ -868,7 +868,7 @@ namespace Welbeza.DataAccessLayer
                             System.Xml.XPath.XPathDocument XMLSQLOutput = new System.Xml.XPath.XPathDocument(XMLReaderObj, XmlSpace.Preserve);
 
                             //Fetch the results into return value.
-                            string InstallationDir = ALCommon.GetInstallationDir() + "Binaries\\" + "PlainXML.xslt";
+                            string InstallationDir = Path.Combine(ALCommon.GetInstallationDir(), "Binaries", "PlainXML.xslt");
                             System.Xml.Xsl.XslTransform TransformPagingXMLObj = new System.Xml.Xsl.XslTransform();
                             TransformPagingXMLObj.Load(InstallationDir);
 
