@@ -236,10 +236,18 @@ namespace Backend.Tests
 
             var items = (DataTable)MemoryCache.Default["TESTS_ALENT_ITEM"];
             Assert.Equal(2, items.Rows.Count);
-            Assert.True(File.Exists(Path.Combine(ALCommon.GetInstallationDir(), "OMCACHE", "TESTS_ALENT_ITEM.txt")));
+            string marker = Path.Combine(ALCommon.GetInstallationDir(), "OMCACHE", "TESTS_ALENT_ITEM.txt");
+            Assert.True(File.Exists(marker));
             Assert.Null(MemoryCache.Default["TESTS_ALOM_AUTHORIZATION"]);
             processor.InitializeCache(m_StandIn.ConnectionString, new string[0]);
             processor.InitializeCache(m_StandIn.ConnectionString, null);
+
+            File.AppendAllText(marker, " ");
+            for (int wait = 0; wait < 50 && MemoryCache.Default["TESTS_ALENT_ITEM"] != null; wait++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.Null(MemoryCache.Default["TESTS_ALENT_ITEM"]);
         }
     }
 }
