@@ -442,8 +442,7 @@ namespace Welbeza.DataAccessLayer
                             conditions.Add(string.Format("({0}{1} {2})", column, comparison, AddParameter(pattern)));
                             break;
                         default:
-                            XmlNode dateNode = valueNode.SelectSingleNode("VALUE") ?? valueNode;
-                            conditions.Add(string.Format("({0}{1} {2})", column, comparison, AddParameter(GetFieldValue(fieldType, fieldType == "DATETIME" ? dateNode : valueNode))));
+                            conditions.Add(string.Format("({0}{1} {2})", column, comparison, AddParameter(GetFieldValue(fieldType, valueNode.SelectSingleNode("VALUE") ?? valueNode))));
                             break;
                     }
                 }
@@ -487,7 +486,7 @@ namespace Welbeza.DataAccessLayer
         {
             if (FieldType == "DATETIME")
             {
-                return ValueNode.HasChildNodes && ValueNode.FirstChild.NodeType == XmlNodeType.Element ? (object)ALCommon.XmlToDateTime(ValueNode) : DBNull.Value;
+                return ValueNode.SelectSingleNode("YEAR") == null ? DBNull.Value : (object)ALCommon.XmlToDateTime(ValueNode);
             }
             return GetFieldValue(FieldType, ValueNode.InnerText);
         }
