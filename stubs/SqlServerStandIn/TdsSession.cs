@@ -336,12 +336,7 @@ namespace SqlServerStandIn
                 }
                 else
                 {
-                    var call = new StringBuilder("EXEC " + name);
-                    foreach (SqliteParameter parameter in parameters)
-                    {
-                        call.Append(call.Length == 5 + name.Length ? " " : ", ").Append(parameter.ParameterName);
-                    }
-                    m_Server.Record(call.ToString());
+                    m_Server.Record(("EXEC " + name + " " + string.Join(", ", parameters.ConvertAll(Parameter => Parameter.ParameterName))).TrimEnd());
                     string body;
                     if (m_Server.TryGetProcedure(name, out body))
                     {
