@@ -56,7 +56,7 @@ namespace Welbeza
         /// </summary>
         public static string GetSearchOperatorValue(string OperatorName)
         {
-            switch ((OperatorName ?? "").Trim().ToUpperInvariant())
+            switch ((OperatorName != null ? OperatorName : "").Trim().ToUpperInvariant())
             {
                 case "EQUALTO":
                     return " =";
@@ -98,7 +98,7 @@ namespace Welbeza
         /// </summary>
         public static int GetPrivilegeValueFromName(string PrivilegeName)
         {
-            switch ((PrivilegeName ?? "").Trim().ToUpperInvariant())
+            switch ((PrivilegeName != null ? PrivilegeName : "").Trim().ToUpperInvariant())
             {
                 case "READ":
                     return 2;

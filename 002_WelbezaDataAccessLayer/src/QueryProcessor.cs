@@ -200,7 +200,7 @@ namespace Welbeza.DataAccessLayer
                     return error;
                 }
                 XmlDocument fieldsDocument = new XmlDocument();
-                fieldsDocument.LoadXml(fieldsXML ?? "<FIELDCOLLECTION/>");
+                fieldsDocument.LoadXml(fieldsXML != null ? fieldsXML : "<FIELDCOLLECTION/>");
                 typeDocument.DocumentElement.AppendChild(typeDocument.ImportNode(fieldsDocument.DocumentElement, true));
                 TypeNode = typeDocument.DocumentElement;
                 return null;
@@ -246,6 +246,10 @@ namespace Welbeza.DataAccessLayer
             {
                 error = new OMError(OMErrorCodes.QueryFailed, ExObj.Message, OMErrorObjectType.QueryProcessor, DBName, OMErrorType.EXCEPTION, ExObj, Query);
             }
+            finally
+            {
+                ClearParameters();
+            }
             try
             {
                 if (currentDatabase != null)
@@ -255,7 +259,10 @@ namespace Welbeza.DataAccessLayer
             }
             catch (Exception ExObj)
             {
-                error = error ?? new OMError(OMErrorCodes.QueryFailed, ExObj.Message, OMErrorObjectType.QueryProcessor, currentDatabase, OMErrorType.EXCEPTION, ExObj, Query);
+                if (error == null)
+                {
+                    error = new OMError(OMErrorCodes.QueryFailed, ExObj.Message, OMErrorObjectType.QueryProcessor, currentDatabase, OMErrorType.EXCEPTION, ExObj, Query);
+                }
             }
             return error;
         }
@@ -274,6 +281,10 @@ namespace Welbeza.DataAccessLayer
             catch (Exception ExObj)
             {
                 return new OMError(OMErrorCodes.QueryFailed, ExObj.Message, OMErrorObjectType.QueryProcessor, null, OMErrorType.EXCEPTION, ExObj, Query);
+            }
+            finally
+            {
+                ClearParameters();
             }
         }
 
@@ -301,6 +312,18 @@ namespace Welbeza.DataAccessLayer
             finally
             {
                 m_QueryParameters.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Takes the parameters of the statement that has run off CommandObj, so that the next
+        /// command run through it, such as a stored procedure, is not sent them.
+        /// </summary>
+        private void ClearParameters()
+        {
+            if (CommandObj != null)
+            {
+                CommandObj.Parameters.Clear();
             }
         }
 
@@ -442,7 +465,8 @@ namespace Welbeza.DataAccessLayer
                             conditions.Add(string.Format("({0}{1} {2})", column, comparison, AddParameter(pattern)));
                             break;
                         default:
-                            conditions.Add(string.Format("({0}{1} {2})", column, comparison, AddParameter(GetFieldValue(fieldType, valueNode.SelectSingleNode("VALUE") ?? valueNode))));
+                            XmlNode singleValue = valueNode.SelectSingleNode("VALUE");
+                            conditions.Add(string.Format("({0}{1} {2})", column, comparison, AddParameter(GetFieldValue(fieldType, singleValue != null ? singleValue : valueNode))));
                             break;
                     }
                 }

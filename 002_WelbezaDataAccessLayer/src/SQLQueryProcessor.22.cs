@@ -484,7 +484,7 @@ namespace Welbeza.DataAccessLayer
                     return;
                 }
 
-                if (ConnectionObj?.State != ConnectionState.Open)
+                if (ConnectionObj == null || ConnectionObj.State != ConnectionState.Open)
                 {
                     InitializeDatabaseSetup(ConnectionString);
                 }

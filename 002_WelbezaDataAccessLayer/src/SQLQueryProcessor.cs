@@ -223,7 +223,7 @@ namespace Welbeza.DataAccessLayer
                 opToReturn = opError;
             }
         Cleanup:
-            return opToReturn ?? opError;
+            return opToReturn != null ? opToReturn : opError;
         }
 
         public override OMError PrepareDynamicSQL_Scalar(ref NSearchCommon NSearchCommonObj, ref StringBuilder DynamicSQL)
@@ -356,7 +356,7 @@ namespace Welbeza.DataAccessLayer
                 opToReturn = opError;
             }
         Cleanup:
-            return opToReturn ?? opError;
+            return opToReturn != null ? opToReturn : opError;
         }
 
         private string PrepareJoinQueries(ref StringBuilder SB_DynamicQuery)

@@ -48,7 +48,12 @@ namespace Welbeza.DataAccessLayer
             {
                 foreach (string objectID in ObjectIDs)
                 {
-                    File.Delete(GetFilePath(ObjectTypeName, ulong.Parse(objectID.Trim(), CultureInfo.InvariantCulture), FieldName));
+                    // An object whose value of the field was never saved has nothing to delete.
+                    string filePath = GetFilePath(ObjectTypeName, ulong.Parse(objectID.Trim(), CultureInfo.InvariantCulture), FieldName);
+                    if (File.Exists(filePath))
+                    {
+                        File.Delete(filePath);
+                    }
                 }
                 return null;
             }

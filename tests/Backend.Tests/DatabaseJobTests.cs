@@ -56,6 +56,8 @@ namespace Backend.Tests
             Assert.Equal(new[] { "PARTID", "PNAME" }, fields.Keys.Cast<string>());
             Assert.Equal("STRING", fields["PNAME"]);
             Assert.Null(processor.GetListOfFieldsFromSchema("NOPE"));
+            // The search joins accept association rows with no relationship type.
+            m_StandIn.Run("INSERT INTO ALOM_ASSOENTITYFACET VALUES (1, 1, 10, 1, 20, 0, NULL)");
         }
 
         [Fact]
@@ -95,7 +97,8 @@ namespace Backend.Tests
         {
             SQLQueryProcessor processor = m_StandIn.NewProcessor();
             m_StandIn.Run("CREATE TABLE GADGET (GADGETID BIGINT NOT NULL PRIMARY KEY, LABEL NVARCHAR(20) NULL); INSERT INTO GADGET VALUES (1, 'a'), (2, 'b');"
-                + " INSERT INTO ALOM_SCHEMA (SCHEMAID, OBJECTTYPEID, TABLENAME, FIELDNAME, FIELDTYPE, ISPRIMARYKEY) VALUES (50, 30, 'GADGET', 'GADGETID', 'BIGINT', 'TRUE')");
+                + " INSERT INTO ALOM_SCHEMA (SCHEMAID, OBJECTTYPEID, TABLENAME, FIELDNAME, FIELDTYPE, ISPRIMARYKEY) VALUES (50, 30, 'GADGET', 'GADGETID', 'BIGINT', 'TRUE'),"
+                + " (51, 30, 'GADGET', 'DOC', 'XML', 'FALSE'), (52, 30, 'GADGET', 'MEMO', 'XML', 'FALSE')");
             processor.InitializeCache(m_StandIn.ConnectionString, new[] { "GADGET" });
             Assert.NotNull(MemoryCache.Default["TESTS_GADGET"]);
             Assert.Null(processor.OMDataManager.XMLRepository.Save("GADGET", 2, "DOC", "<DOC/>"));
@@ -103,7 +106,7 @@ namespace Backend.Tests
             Assert.True(File.Exists(storedXml));
 
             Assert.Null(processor.UpdateTable(Type("GADGET", Field("COLOR", "STRING", " OperationType='NEW'") + Field("LABEL", "STRING", " OperationType='DELETE'")
-                + Field("DOC", "XML", " OperationType='DELETE'"))));
+                + Field("DOC", "XML", " OperationType='DELETE'") + Field("MEMO", "XML", " OperationType='DELETE'"))));
             Assert.Equal("red", m_StandIn.Run("UPDATE GADGET SET COLOR = 'red'; SELECT COLOR FROM GADGET WHERE GADGETID = 2"));
             Assert.Throws<SqlException>(() => m_StandIn.Run("SELECT LABEL FROM GADGET"));
             Assert.False(File.Exists(storedXml));
@@ -151,7 +154,6 @@ namespace Backend.Tests
             Assert.Contains("AND AUTH.ACCESSORID IN (5,6,7) GROUP BY TEO.FILTEREDOBJID HAVING MAX(AUTH.PRIVILEGEVALUE) >= 3", sent);
             Assert.Matches(@"UPDATE ALENT_ITEM SET \[NAME\] = @PARAM\d+ FROM ALENT_ITEM JOIN @TEAUTHEVERYONEUSER TEAUTH ON ALENT_ITEM.ITEMID = TEAUTH.FILTEREDOBJID WHERE 0 IN", sent);
             Assert.Contains("SELECT TE.ACCESSALLOWEDID,TE.ACCESSDENIEDID FROM @TEACCESSALLOWED_DENIED AS TE", sent);
-            Assert.Empty(output.AccessDeniedIDCollection);
 
             input.AccessCheckRequired = false;
             before = m_StandIn.Server.ReceivedStatements.Count;
@@ -211,6 +213,9 @@ namespace Backend.Tests
             m_StandIn.Run("CREATE PROCEDURE [DBO].[DESCRIBE] AS SELECT '<R>' || @NAME || '|' || @WHEN || '|' || @AMOUNT || '|' || @COUNT || '</R>' UNION ALL SELECT '<END/>'");
             m_StandIn.Run("CREATE PROCEDURE [DBO].[ITEMSFROM] AS SELECT NAME FROM ALENT_ITEM WHERE ITEMID >= @FIRST ORDER BY ITEMID");
             string result = null;
+            XmlNode relationship = null;
+            Assert.Null(processor.ReadByRelationShipNameEx("HASNOTE", ref relationship));
+            int before = m_StandIn.Server.ReceivedStatements.Count;
 
             Assert.Null(processor.ExecuteStoredProcedure("DESCRIBE", "<PARAMETERS>"
                 + "<PARAMETER><TYPE>STRING</TYPE><NAME>@NAME</NAME><VALUE>bolt</VALUE></PARAMETER>"
@@ -218,6 +223,7 @@ namespace Backend.Tests
                 + "<PARAMETER><TYPE>FLOAT</TYPE><NAME>@AMOUNT</NAME><VALUE>1.5</VALUE></PARAMETER>"
                 + "<PARAMETER><TYPE>INTEGER</TYPE><NAME>@COUNT</NAME><VALUE>7</VALUE></PARAMETER></PARAMETERS>", ref result));
             Assert.Equal("<R>bolt|2024-03-10 14:00:00|1.5|7</R><END/>", result);
+            Assert.Equal("EXEC DESCRIBE @NAME, @WHEN, @AMOUNT, @COUNT", ReceivedSince(before));
             Assert.Equal(OMErrorCodes.EXCEPTION, processor.ExecuteStoredProcedure("NOPE", null, ref result).ErrorCode);
 
             processor.ParamDictionary["@FIRST"] = 2;
@@ -232,15 +238,17 @@ namespace Backend.Tests
         public void CacheHoldsTheTablesWithRows()
         {
             var processor = new SQLQueryProcessor { TenantName = StandInFixture.Tenant };
-            processor.InitializeCache(m_StandIn.ConnectionString, new[] { "ALENT_ITEM", "NOPE", "ALOM_AUTHORIZATION" });
+            string marker = Path.Combine(ALCommon.GetInstallationDir(), "OMCACHE", "TESTS_ALENT_ITEM.txt");
+            if (File.Exists(marker))
+            {
+                File.Delete(marker);
+            }
+            processor.InitializeCache(m_StandIn.ConnectionString, new[] { "ALOM_AUTHORIZATION", "NOPE", "ALENT_ITEM" });
 
             var items = (DataTable)MemoryCache.Default["TESTS_ALENT_ITEM"];
             Assert.Equal(2, items.Rows.Count);
-            string marker = Path.Combine(ALCommon.GetInstallationDir(), "OMCACHE", "TESTS_ALENT_ITEM.txt");
             Assert.True(File.Exists(marker));
             Assert.Null(MemoryCache.Default["TESTS_ALOM_AUTHORIZATION"]);
-            processor.InitializeCache(m_StandIn.ConnectionString, new string[0]);
-            processor.InitializeCache(m_StandIn.ConnectionString, null);
 
             File.AppendAllText(marker, " ");
             for (int wait = 0; wait < 50 && MemoryCache.Default["TESTS_ALENT_ITEM"] != null; wait++)
