@@ -266,7 +266,7 @@ namespace Welbeza.DataAccessLayer
                                                                 ParentHierarchyObj.m_EveryOneUserTableName.Trim() + "_ALIAS", ColumnName.Trim());
 
                                                 GetSortFields(HierarchyObj.SortSpecificationList,
-                                                    ParentHierarchyObj.m_EveryOneUserTableName.Trim() + "_ALIAS", null,
+                                                    HierarchyObj.m_TableName + "_ALIAS", null,
                                                                 ref SelectColumnNamesForMax,
                                                                 ref STATIC_orderby_SortingOrderClause,
                                                                 ref SortWhereClause);
@@ -339,8 +339,6 @@ namespace Welbeza.DataAccessLayer
 
 
 
-                                // Unlike the other branches, this loop adds no ROWNUMBER column to
-                                // the inner select, even when paging.
                                 foreach (String ColumnName in splitDefinedObjectInsertColumn)
                                 {
                                     SplitCount += 1;
@@ -348,17 +346,38 @@ namespace Welbeza.DataAccessLayer
                                     {
                                         if (SplitCount == splitDefinedObjectInsertColumn.Length)
                                         {
-                                            REandRFInsertQueryPart.AppendFormat("{0}.{1} FROM ALOM_ASSOENTITYFACET ASSOENTFCT ",
-                                                ParentHierarchyObj.m_EveryOneUserTableName.Trim() + "_ALIAS",
+                                            if (HierarchyObj.SortSpecificationList.Count == 0)
+                                            {
+                                                REandRFInsertQueryPart.AppendFormat("{0}.{1}, " +
+                                                            "row_number() OVER (ORDER BY (" + "ASSOENTFCT.ENTITYID) {2}) AS ROWNUMBER" +
+                                                 " FROM ALOM_ASSOENTITYFACET ASSOENTFCT ",
+                                                 ParentHierarchyObj.m_EveryOneUserTableName.Trim() + "_ALIAS", ColumnName.Trim(), "ASC");
+                                            }
+                                            else
+                                            {
+                                                SelectColumnNamesForMax = null;
+                                                STATIC_orderby_SortingOrderClause = null;
+                                                SortWhereClause = null;
 
-                                                                ColumnName.Trim());
+                                                REandRFInsertQueryPart.AppendFormat("{0}.{1}, " +
+                                                            "row_number() OVER (ORDER BY ",
+                                                                ParentHierarchyObj.m_EveryOneUserTableName.Trim() + "_ALIAS", ColumnName.Trim());
+
+                                                GetSortFields(HierarchyObj.SortSpecificationList,
+                                                    HierarchyObj.m_TableName + "_ALIAS", null,
+                                                                ref SelectColumnNamesForMax,
+                                                                ref STATIC_orderby_SortingOrderClause,
+                                                                ref SortWhereClause);
+
+                                                REandRFInsertQueryPart.Append(SortWhereClause);
+                                                REandRFInsertQueryPart.Append(" ) AS ROWNUMBER");
+                                                REandRFInsertQueryPart.Append(SelectColumnNamesForMax);
+                                                REandRFInsertQueryPart.AppendFormat(" FROM ALOM_ASSOENTITYFACET ASSOENTFCT ");
+                                            }
 
                                             SelectColumnNamesForMaxOne.AppendFormat("{0} FROM (", ColumnName.Trim());
 
-                                            SelectColumnNamesForMaxTwo.AppendFormat("{0}.{1} FROM ALOM_ASSOENTITYFACET ASSOENTFCT ",
-                                               ParentHierarchyObj.m_EveryOneUserTableName.Trim() + "_ALIAS",
-
-                                                               ColumnName.Trim());
+                                            SelectColumnNamesForMaxTwo.Append(" FROM ALOM_ASSOENTITYFACET ASSOENTFCT ");
                                         }
                                         else
                                         {

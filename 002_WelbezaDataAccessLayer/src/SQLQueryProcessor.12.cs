@@ -24,9 +24,8 @@ namespace Welbeza.DataAccessLayer
             StringBuilder sbMacroFilterExpression = null;
             DateTime date1;
             DateTime date2;
-            // This is the one clock reading every case uses. YESTERDAY and LESS_THAN_TODAY
-            // overwrite it with the previous day, so after the switch dtToday does not always hold
-            // today.
+            // This is the one clock reading every case uses. YESTERDAY overwrites it with the
+            // previous day, so after the switch dtToday does not always hold today.
             DateTime dtToday = DateTime.Now;
             XmlDocument oFilterDoc = null;
             XmlNode oMacroFilterExpressionNode = null;
@@ -639,10 +638,8 @@ namespace Welbeza.DataAccessLayer
                     break;
                 case ("LESS_THAN_TODAY"):
                     strOperator = "LESSTHAN";
-                    // Shifting to yesterday at 23:59:59 and then applying LESSTHAN matches the
-                    // same instants as "before today at 00:00". On the 1st, the shift carries into
-                    // the previous month.
-                    dtToday = dtToday.AddDays(-1);
+                    // LESSTHAN today at 00:00:00 matches every instant before today, the last
+                    // second of yesterday included.
                     // This verbatim template includes line breaks and indentation between the
                     // elements. When InnerXml parses the fragment, these become whitespace between
                     // elements, unlike the other cases, which are built with no whitespace.
@@ -653,9 +650,9 @@ namespace Welbeza.DataAccessLayer
                                                         <DAY>{2}</DAY>
                                                         <MONTH>{3}</MONTH>
                                                         <YEAR>{4}</YEAR>
-                                                        <HOUR>23</HOUR>
-                                                        <MINUTE>59</MINUTE>
-                                                        <SECOND>59</SECOND>
+                                                        <HOUR>0</HOUR>
+                                                        <MINUTE>0</MINUTE>
+                                                        <SECOND>0</SECOND>
                                                     </VALUE>
                                                   </EXPRESSIONVALUE>", FieldName, strOperator, dtToday.Day, dtToday.Month, dtToday.Year);
                     break;

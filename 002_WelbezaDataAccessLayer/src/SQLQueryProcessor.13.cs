@@ -659,9 +659,8 @@ namespace Welbeza.DataAccessLayer
                     LFilterString.Append("</EXPRESSIONVALUE>");
                     break;
 
-                // Compares against yesterday at 23:59:59, not against the start of today.
+                // Compares against the start of today, so the last second of yesterday is in.
                 case "LESS_THAN_TODAY":
-                    LTodayDate = LTodayDate.AddDays(-1);
                     LSelectedSearchOperator = "LESSTHAN";
                     // The verbatim string keeps its line breaks and indentation inside the
                     // fragment. The operator text is inserted through {1} rather than written out.
@@ -672,9 +671,9 @@ namespace Welbeza.DataAccessLayer
                                                         <DAY>{2}</DAY>
                                                         <MONTH>{3}</MONTH>
                                                         <YEAR>{4}</YEAR>
-                                                        <HOUR>23</HOUR>
-                                                        <MINUTE>59</MINUTE>
-                                                        <SECOND>59</SECOND>
+                                                        <HOUR>0</HOUR>
+                                                        <MINUTE>0</MINUTE>
+                                                        <SECOND>0</SECOND>
                                                     </VALUE>
                                                   </EXPRESSIONVALUE>",
                                                FieldName, LSelectedSearchOperator, LTodayDate.Day, LTodayDate.Month, LTodayDate.Year);

@@ -606,15 +606,15 @@ namespace Welbeza.DataAccessLayer
                             }
                             WhereClause.Append("(");
 
-                            foreach (string ClauseListEntry in ClauseList)
+                            for (int ClauseListIndex = 0; ClauseListIndex < ClauseList.Count; ClauseListIndex++)
                             {
-                                if (ClauseListEntry.CompareTo(ClauseList[ClauseList.Count - 1]) != 0)
+                                if (ClauseListIndex != ClauseList.Count - 1)
                                 {
-                                    WhereClause.AppendFormat("({0}) AND ", ClauseListEntry);
+                                    WhereClause.AppendFormat("({0}) AND ", ClauseList[ClauseListIndex]);
                                 }
                                 else
                                 {
-                                    WhereClause.AppendFormat("({0}) ", ClauseListEntry);
+                                    WhereClause.AppendFormat("({0}) ", ClauseList[ClauseListIndex]);
                                 }
                             }
                             if (RelationshipCollectionObj.m_AssemblyAliasName != null && RelationshipCollectionObj.m_AssemblyAliasName != "")
@@ -640,7 +640,10 @@ namespace Welbeza.DataAccessLayer
                             }
                             
                         }
-                        IsClauseEmpty = false;
+                        if (ClauseList.Count > 0)
+                        {
+                            IsClauseEmpty = false;
+                        }
                     }
                     RelationshipCollectionObj = null;
                 }

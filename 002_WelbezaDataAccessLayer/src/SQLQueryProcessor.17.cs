@@ -41,6 +41,8 @@ namespace Welbeza.DataAccessLayer
                 }
                 catch
                 {
+                    // A failed read is reported with its exception below, not as a missing name.
+                    throw;
                 }
                 finally
                 {

@@ -830,11 +830,9 @@ namespace Welbeza.DataAccessLayer
                     }
                 case "LESS_THAN_TODAY":
                     {
-                        // LESSTHAN is compared against yesterday at 23:59:59, not against today at
-                        // 00:00:00. In January, AddDays rolls back into the previous month or year
-                        // as needed.
+                        // LESSTHAN is compared against today at 00:00:00, so every instant before
+                        // today is in.
                         Operator = "LESSTHAN";
-                        FieldDate = FieldDate.AddDays(-1);
 
                         // The verbatim string keeps its line breaks and indentation. These become
                         // whitespace text between the elements once the fragment is parsed into
@@ -846,9 +844,9 @@ namespace Welbeza.DataAccessLayer
                                                         <DAY>{2}</DAY>
                                                         <MONTH>{3}</MONTH>
                                                         <YEAR>{4}</YEAR>
-                                                        <HOUR>23</HOUR>
-                                                        <MINUTE>59</MINUTE>
-                                                        <SECOND>59</SECOND>
+                                                        <HOUR>0</HOUR>
+                                                        <MINUTE>0</MINUTE>
+                                                        <SECOND>0</SECOND>
                                                     </VALUE>
                                                   </FIELDVALUE>", new object[] { FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year });
 

@@ -231,7 +231,9 @@ namespace Welbeza.DataAccessLayer
             {
                 if (strArr[i].Length != 0)
                 {
-                    if (strArr[i].StartsWith("\""))
+                    // A quoted word that already closes its quote, such as "steel", is a phrase of
+                    // its own.
+                    if (strArr[i].StartsWith("\"") && !(strArr[i].Length > 1 && strArr[i].EndsWith("\"")))
                     {
                         contFlg = true;
                     }

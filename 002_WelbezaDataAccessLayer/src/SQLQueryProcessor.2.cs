@@ -141,6 +141,7 @@ namespace Welbeza.DataAccessLayer
 			string[] delim = { "," };
 			System.Int64 ObjectCountInEachQuery = 1000;
 			System.Int64 iCountObjectsInEachQuery = 0;
+			System.Int64 iFirstObjectInQuery = 0;
 			string finalId = null;
 			string aSubCommaSeparatedTargetObjectIDs = null;
 			try
@@ -176,6 +177,7 @@ namespace Welbeza.DataAccessLayer
 							{
 								sbDynamicSQLForPopulatingTargetObjectTable.Append(" INSERT INTO @TEOBJECT (FILTEREDOBJID)");
 							}
+							iFirstObjectInQuery = iCountObjectsInEachQuery;
 							iCountObjectsInEachQuery = iCountObjectsInEachQuery + ObjectCountInEachQuery;
 							if (aCommaSeparatedTargetObjectIDs.LongLength >= iCountObjectsInEachQuery)
 							{
@@ -189,8 +191,10 @@ namespace Welbeza.DataAccessLayer
 							}
 
 
-							aSubCommaSeparatedTargetObjectIDs = CommaSeparatedTargetObjectIDs.Substring(0, CommaSeparatedTargetObjectIDs.IndexOf(finalId) + finalId.Length);
-							CommaSeparatedTargetObjectIDs = CommaSeparatedTargetObjectIDs.Remove(0, CommaSeparatedTargetObjectIDs.IndexOf(finalId) + finalId.Length);
+							// The chunk is taken by position from the split ids, so it ends at its
+							// last id even where that id's text also stands inside an earlier id.
+							aSubCommaSeparatedTargetObjectIDs = string.Join(",", aCommaSeparatedTargetObjectIDs, (int)iFirstObjectInQuery, (int)(iCountObjectsInEachQuery - iFirstObjectInQuery));
+							CommaSeparatedTargetObjectIDs = string.Join(",", aCommaSeparatedTargetObjectIDs, (int)iCountObjectsInEachQuery, (int)(aCommaSeparatedTargetObjectIDs.LongLength - iCountObjectsInEachQuery));
 
 
 
@@ -612,7 +616,8 @@ namespace Welbeza.DataAccessLayer
 			{
 				majortag = tempxml.Substring(0, PropertySep - 1);
 			}
-			tempxml = tempxml.Replace(majortag, majortag + " " + totalrecordcount);
+			// Only the root element, which tempxml starts with, takes the count.
+			tempxml = majortag + " " + totalrecordcount + tempxml.Substring(majortag.Length);
 
 			xml = tempxml;
 

@@ -164,6 +164,11 @@ namespace Welbeza.DataAccessLayer
 								createStmntBuilder.AppendFormat("NULL,");
 
 							break;
+
+						// A type with no column of its own, such as XMLTEXT, which the ODS
+						// procedures leave out as well, gets none.
+						default:
+							continue;
 					}
 
                     // CURRENCY columns are written in full inside the switch, so the generic name,
@@ -654,7 +659,7 @@ namespace Welbeza.DataAccessLayer
                                 if (foundEntityFacet == true && isInitialized == true)
                                 {
                                     MOMRelatedObjectSourceFieldsForODSNames = MOMRelatedObjectSourceFieldsForODSNames + " LEFT OUTER JOIN " + MOMDatabaseName + ".DBO.ALOM_RELATIONSHIPTYPES MOMRelationshipTypes ON " +
-                                                " MOMAssociations.RELATIONSHIPTYPEID = MOMRelationshipTypes.RELATIONSHIPTYPEID OR MOMAssemblies.RELATIONSHIPTYPEID = MOMRelationshipTypes.RELATIONSHIPTYPEID AND MOMRelationshipTypes.RELATIONSHIPTYPEID IN (" +
+                                                " (MOMAssociations.RELATIONSHIPTYPEID = MOMRelationshipTypes.RELATIONSHIPTYPEID OR MOMAssemblies.RELATIONSHIPTYPEID = MOMRelationshipTypes.RELATIONSHIPTYPEID) AND MOMRelationshipTypes.RELATIONSHIPTYPEID IN (" +
                                                 MOMRelationshipTypesForIDsNames + ")";
                                 }
                                 else if (foundEntityFacet)

@@ -90,6 +90,12 @@ namespace Welbeza.DataAccessLayer
             {
                 if (!TransactionFlag)
                 {
+                    // The option follows the given keys after a separator of its own when the
+                    // string does not end in one.
+                    if (!string.IsNullOrEmpty(ConnectionString) && !ConnectionString.TrimEnd().EndsWith(";"))
+                    {
+                        ConnectionString += ";";
+                    }
                     ConnectionString += "enlist=false";
                 }
                 this.ConnectionObj = new SqlConnection(ConnectionString);
@@ -115,6 +121,10 @@ namespace Welbeza.DataAccessLayer
         {
             try
             {
+                if (!string.IsNullOrEmpty(ConnectionString) && !ConnectionString.TrimEnd().EndsWith(";"))
+                {
+                    ConnectionString += ";";
+                }
                 ConnectionString += "enlist=false";
                 this.ConnectionObj = new SqlConnection(ConnectionString);
                 this.ConnectionObj.Open();
@@ -230,6 +240,10 @@ namespace Welbeza.DataAccessLayer
                             case "TEXT":
                                 SQLDataTypeString = "NVARCHAR(MAX)";
                                 break;
+
+                            // A type with no column of its own, such as XMLTEXT, gets none.
+                            default:
+                                continue;
                         }
                         if (SQLDataTypeString != "CURRENCY")
                         {
@@ -848,7 +862,10 @@ namespace Welbeza.DataAccessLayer
                                     SQLDataTypeString = "BIGINT";
                                     break;
                                 case "BOOLEAN":
+                                    // As in CreateTable, a BOOLEAN column is one character long.
                                     SQLDataTypeString = "NVARCHAR";
+                                    FieldSize = FieldNodeListEnum.OwnerDocument.CreateElement("FIELDSIZE");
+                                    FieldSize.InnerText = "1";
                                     break;
 
                                 case "FLOAT":
@@ -863,7 +880,7 @@ namespace Welbeza.DataAccessLayer
                                 case "CURRENCY":
                                     SQLDataTypeString = "CURRENCY";
                                     StringBuilderObj.AppendFormat("ALTER TABLE {0} ALTER COLUMN {1}_C NVARCHAR (25)", TableNamePassed, FieldNameNode.InnerText.ToUpper());
-                                    if (Mandatory.InnerText == "TRUE")
+                                    if ((Mandatory != null) && (Mandatory.InnerText == "TRUE"))
                                     {
                                         StringBuilderObj.AppendFormat("NOT NULL");
                                     }
@@ -873,7 +890,7 @@ namespace Welbeza.DataAccessLayer
                                     }
                                     StringBuilderObj.AppendFormat(" ALTER TABLE {0} ALTER COLUMN {1}_A MONEY ", TableNamePassed, FieldNameNode.InnerText.ToUpper());
 
-                                    if (Mandatory.InnerText == "TRUE")
+                                    if ((Mandatory != null) && (Mandatory.InnerText == "TRUE"))
                                     {
                                         StringBuilderObj.AppendFormat("NOT NULL,");
                                     }
@@ -886,6 +903,10 @@ namespace Welbeza.DataAccessLayer
                                 case "TEXT":
                                     SQLDataTypeString = "NVARCHAR(MAX)";
                                     break;
+
+                                // A type with no column of its own, such as XMLTEXT, is left alone.
+                                default:
+                                    continue;
                             }
                             if (SQLDataTypeString != "CURRENCY")
                             {
@@ -898,7 +919,7 @@ namespace Welbeza.DataAccessLayer
                             }
                             if (SQLDataTypeString != "CURRENCY")
                             {
-                                if (Mandatory.InnerText == "TRUE")
+                                if ((Mandatory != null) && (Mandatory.InnerText == "TRUE"))
                                 {
                                     StringBuilderObj.AppendFormat("NOT NULL,");
                                 }

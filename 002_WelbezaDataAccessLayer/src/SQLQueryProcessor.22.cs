@@ -68,7 +68,10 @@ namespace Welbeza.DataAccessLayer
                                     mySqlType = "BIGINT";
                                     break;
                                 case "BOOLEAN":
+                                    // As in CreateTable, a BOOLEAN column is one character long.
                                     mySqlType = "NVARCHAR";
+                                    FieldSize = FieldNode.OwnerDocument.CreateElement("FIELDSIZE");
+                                    FieldSize.InnerText = "1";
                                     break;
                                 case "FLOAT":
                                 case "DECIMAL":
@@ -82,26 +85,20 @@ namespace Welbeza.DataAccessLayer
                                     // A currency field becomes two columns, NAME_C holding the
                                     // code as NVARCHAR(25) and NAME_A holding the amount as MONEY;
                                     // the names are upper-cased here, while the drop path does not
-                                    // upper-case them.
+                                    // upper-case them. Like every added column they are NULL,
+                                    // whatever ISMANDATORY says, so a table with rows takes them.
                                     AddColumnQuery.AppendFormat("{0} NVARCHAR (25)", QuoteIdentifier(FieldName.InnerText.Trim().ToUpper() + "_C"));
-                                    //Is Mandatory
-                                    if (IsMandatory.InnerText == "TRUE")
-                                        AddColumnQuery.AppendFormat("NOT NULL,");
-                                    else
-                                        AddColumnQuery.AppendFormat("NULL,");
+                                    AddColumnQuery.AppendFormat("NULL,");
 
                                     AddColumnQuery.AppendFormat("{0} MONEY ", QuoteIdentifier(FieldName.InnerText.Trim().ToUpper() + "_A"));
-                                    //Is Mandatory
-                                    if (IsMandatory.InnerText == "TRUE")
-                                        AddColumnQuery.AppendFormat("NOT NULL,");
-                                    else
-                                        AddColumnQuery.AppendFormat("NULL,");
+                                    AddColumnQuery.AppendFormat("NULL,");
                                     break;
                                 case "TEXT":
                                     mySqlType = "NVARCHAR(MAX)";
                                     break;
+                                // A type with no column of its own, such as XMLTEXT, adds none.
                                 default:
-                                    break;
+                                    continue;
                             }
 
                             // CURRENCY is a marker rather than a SQL type; its columns were
@@ -113,8 +110,7 @@ namespace Welbeza.DataAccessLayer
                             }
 
                             // The size suffix is appended only for NVARCHAR, which covers STRING
-                            // and BOOLEAN; an unrecognised field type leaves mySqlType from the
-                            // previous field, so it also decides whether a size is emitted here.
+                            // and BOOLEAN.
                             if (mySqlType != "BIGINT" && mySqlType != "DATETIME" && mySqlType != "CURRENCY" && mySqlType != "NVARCHAR(MAX)" && mySqlType != "FLOAT")//size not required (just a marker)
                             {
                                 // FIELDSIZE must be an integer or MAX, because it is pasted into
@@ -131,9 +127,9 @@ namespace Welbeza.DataAccessLayer
 
 
 
-                            // Non-currency columns are always added as NULL regardless of
-                            // ISMANDATORY, so adding a column to a table that already has rows
-                            // does not fail for lack of a default.
+                            // Columns are always added as NULL regardless of ISMANDATORY, so
+                            // adding a column to a table that already has rows does not fail for
+                            // lack of a default; currency columns got theirs above.
                             if (mySqlType != "CURRENCY")
                             {
                                 AddColumnQuery.AppendFormat("NULL,");
@@ -305,7 +301,7 @@ namespace Welbeza.DataAccessLayer
             {
                 Error = GetPrimaryKey(TableName, out PrimaryKeyFieldName);
 
-                if (Error == null)
+                if (Error == null && PrimaryKeyFieldName != null)
                 {
                     Error = GetObjectIDs(TableName, PrimaryKeyFieldName, out ObjectIDsList);
 
@@ -405,7 +401,7 @@ namespace Welbeza.DataAccessLayer
 
 
                 // A null primary-key name throws here, but the only caller in this code calls this
-                // only after the key lookup returned no error.
+                // only after the key lookup found a name.
                 GetObjectID.AppendFormat("SELECT {0} FROM {1}", QuoteIdentifier(PrimaryKeyFieldName.Trim()), QuoteObjectName(TableName));
 
                 try

@@ -444,13 +444,25 @@ namespace Welbeza.DataAccessLayer
 
                         case "CURRENCY_A":
                             TESelectQuery.AppendFormat(", CAST(TE.{0} AS DECIMAL(30,4))", field.m_FieldName);
+                            if (IsAggregateQuery)
+                            {
+                                sbGroupByColumns.AppendFormat(", TE.{0}", field.m_FieldName);
+                            }
                             break;
                         case "FLOAT":
                             TESelectQuery.AppendFormat(", CAST(TE.{0} AS DECIMAL(30,4))", field.m_FieldName);
+                            if (IsAggregateQuery)
+                            {
+                                sbGroupByColumns.AppendFormat(", TE.{0}", field.m_FieldName);
+                            }
                             break;
                         case "BIGINT":
                         case "INTEGER":
                             TESelectQuery.AppendFormat(", TE.{0}", field.m_FieldName);
+                            if (IsAggregateQuery)
+                            {
+                                sbGroupByColumns.AppendFormat(", TE.{0}", field.m_FieldName);
+                            }
                             break;
                         default:
                             TESelectQuery.AppendFormat(", ISNULL(TE.{0},'''')", field.m_FieldName);
@@ -476,6 +488,12 @@ namespace Welbeza.DataAccessLayer
                             TESelectQuery.AppendFormat(", {0}(ISNULL(TE.{1},''''))", aggAttributes.m_FunctionName, aggAttributes.m_FieldName);
                         }
                     }
+                    else
+                    {
+                        // An aggregate over a related object has a column in the structure, so it
+                        // keeps its place here with NULL.
+                        TESelectQuery.Append(", NULL");
+                    }
                 }
                 
                 fieldTagCount++;
@@ -495,7 +513,7 @@ namespace Welbeza.DataAccessLayer
                 }
                 TESelectQuery.AppendFormat(" INNER JOIN {0} AS TE ON TE.{1} = TEEU.FILTEREDOBJID", HierarchyObj.m_TableName, HierarchyObj.m_PrimaryKeyName);
 
-                if (HierarchyObj.AggregateAttrList.Count > 0)
+                if (HierarchyObj.AggregateAttrList.Count > 0 && sbGroupByColumns.Length > 0)
                 {
                     TESelectQuery.AppendFormat(" GROUP BY ");
                     TESelectQuery.AppendFormat(sbGroupByColumns.ToString().Substring(2));
@@ -551,7 +569,7 @@ namespace Welbeza.DataAccessLayer
                         {
                             case "CURRENCY":
                                 SB_DynamicQuery.AppendFormat("{0}{1}.{2}_C AS {1}${3}_C", commaStr, hierarchyObj.m_ObjectAliasName, field.m_FieldName, fieldName);
-                                SB_DynamicQuery.AppendFormat("{0}{1}.{2}_A AS {1}${3}_A", commaStr, hierarchyObj.m_ObjectAliasName, field.m_FieldName, fieldName);
+                                SB_DynamicQuery.AppendFormat(",{0}.{1}_A AS {0}${2}_A", hierarchyObj.m_ObjectAliasName, field.m_FieldName, fieldName);
                                 break;
 
                             default:

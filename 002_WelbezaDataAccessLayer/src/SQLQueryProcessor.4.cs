@@ -185,7 +185,6 @@ namespace Welbeza.DataAccessLayer
 				// columns.
 				foreach (Predecessor objPred in HierarchyObjSP.PredecessorList)
 				{
-					lastActualValidColumn = 0;
 					fieldsCountinContQ = 0;
 					predTableAlias = null;
 					// Predecessors with no fields add nothing, but they still advance i, so the
@@ -319,8 +318,8 @@ namespace Welbeza.DataAccessLayer
 								}
 								lastPredecessorColumn = 4 + objPred.m_NumberofFields;
 							}
-							// lastActualValidColumn is reset for each predecessor, so after the
-							// loop it reflects only the last predecessor that had fields.
+							// lastActualValidColumn is set by each predecessor that has fields, so
+							// after the loop it reflects the last predecessor that had fields.
 							lastActualValidColumn = objPred.m_StartColumnNumber + (objPred.m_NumberofFields -1);
 						}
 						else

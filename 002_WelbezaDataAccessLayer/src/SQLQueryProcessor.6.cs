@@ -279,14 +279,14 @@ namespace Welbeza.DataAccessLayer
                                             }
                                             else
                                             {
-                                                if (filter.m_IsParent == "BOTTOMUP")
-                                                {
-                                                    if (bEntityHierarchySupported)
-                                                        sbJoinStmt.AppendFormat(" INNER JOIN ALOM_ASSEMBLY {0} ON  {0}.CONTAINSID = TE.{1} ", assemblyTableAlias, HierarchyObj.m_PrimaryKeyName);
-                                                }
-
-                                                if (filter.m_IsParent == "TOPDOWN" && bEntityHierarchySupported != false)
-                                                    sbJoinStmt.AppendFormat(" INNER JOIN ALOM_ASSEMBLY {0} ON  {0}.CONTAINERID = TE.{1} ", assemblyTableAlias, HierarchyObj.m_PrimaryKeyName); // To support a table which is a bi directional table.
+                                                // A child object's own row is its table joined as
+                                                // table name followed by _ALIAS, and for a recursive
+                                                // relationship it is matched on the column opposite
+                                                // to the related table's, as at the top level.
+                                                if (filter.m_IsParent == "BOTTOMUP" && bEntityHierarchySupported)
+                                                    sbJoinStmt.AppendFormat(" INNER JOIN ALOM_ASSEMBLY {0} ON  {0}.CONTAINERID = {1}_ALIAS.{2} ", assemblyTableAlias, HierarchyObj.m_TableName, HierarchyObj.m_PrimaryKeyName);
+                                                else if (filter.m_IsParent == "TOPDOWN" && bEntityHierarchySupported != false)
+                                                    sbJoinStmt.AppendFormat(" INNER JOIN ALOM_ASSEMBLY {0} ON  {0}.CONTAINSID = {1}_ALIAS.{2} ", assemblyTableAlias, HierarchyObj.m_TableName, HierarchyObj.m_PrimaryKeyName); // To support a table which is a bi directional table.
                                                 else if (TempObj.m_ObjectType.ToUpper() == "ENTITY")
                                                 {
                                                     if (relatedColumnName == "CONTAINSID")

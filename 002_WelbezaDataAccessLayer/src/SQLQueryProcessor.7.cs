@@ -33,8 +33,8 @@ namespace Welbeza.DataAccessLayer
             string strStringFieldVal=null;
             string strBoolFieldVal=null;
             string strExpressionType=null;
-            ulong ulBigIntFieldVal=0;
-            ulong ulIntFieldVal = 0;
+            long ulBigIntFieldVal=0;
+            long ulIntFieldVal = 0;
             decimal bigIntDesVal = 0;
             decimal intDesVal = 0;
             float fltFloatFieldVal=0;
@@ -57,7 +57,7 @@ namespace Welbeza.DataAccessLayer
             string inputstring;
             string strRegX, strInputStringRegx;
             int iterator=0,counter=0;
-            short startindex=2;
+            int startindex=2;
             try
             {
 
@@ -188,17 +188,15 @@ namespace Welbeza.DataAccessLayer
                             // counter is cumulative, so a "''''" run in any earlier token still
                             // moves later positions back by 3.
                             counter = counter + commasintokenlist[iterator];
-                            // Convert.ToInt16 throws when an index is above 32767. The catch block
-                            // then turns that into the returned error.
-                            inclauses = inclauses + "'" + (Convert.ToInt16(index.ToString()) - startindex + 1 - counter * 3);
-                            startindex = (short)(startindex + 4);
+                            inclauses = inclauses + "'" + (index - startindex + 1 - counter * 3);
+                            startindex = startindex + 4;
                             iterator = iterator + 1;
                         }
                         else
                         {
                             counter = counter + commasintokenlist[iterator];
-                            inclauses = inclauses + "," + (Convert.ToInt16(index.ToString()) - startindex + 1 - counter * 3);
-                            startindex = (short)(startindex + 4);
+                            inclauses = inclauses + "," + (index - startindex + 1 - counter * 3);
+                            startindex = startindex + 4;
                             iterator = iterator + 1;
                         }
 
@@ -301,7 +299,7 @@ namespace Welbeza.DataAccessLayer
                         }
 
 
-                        if (!(strOperator.Trim().ToUpper() == "IS" && strOperator.Trim().ToUpper() == "IS NOT"))
+                        if (!(strOperator.Trim().ToUpper() == "IS" || strOperator.Trim().ToUpper() == "IS NOT"))
                             {
                                 TempFilterObj.m_FieldDataType = "BIT";
                                 TempFilterObj.m_FieldValueParameterized.Add(TempFilterObj.m_FieldValue);
@@ -333,10 +331,10 @@ namespace Welbeza.DataAccessLayer
                                 strVariable1 = GetNextParameterizedVariable();
 
                                 // Both BETWEEN bounds are read from the ordered VALUE nodes, not
-                                // from m_FieldValue. A missing node throws, and a negative number
-                                // does not fit an unsigned conversion; both reach the catch block.
-                                ulBigIntFieldVal = Convert.ToUInt64(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='1']").InnerText);
-                                ulIntFieldVal = Convert.ToUInt64(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='2']").InnerText);
+                                // from m_FieldValue. A missing node, or a value outside BIGINT,
+                                // throws and reaches the catch block.
+                                ulBigIntFieldVal = Convert.ToInt64(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='1']").InnerText);
+                                ulIntFieldVal = Convert.ToInt64(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='2']").InnerText);
                                 FilterClause.AppendFormat(" {0} {1} {2} AND {3} ", (TableAliasName + "." + TempFilterObj.m_FieldName), strOperator, strVariable, strVariable1);
                                 TempFilterObj.m_FieldDataType = "BIGINT";
                                 TempFilterObj.m_FieldValueParameterized.Add(ulBigIntFieldVal.ToString());
@@ -448,9 +446,9 @@ namespace Welbeza.DataAccessLayer
                                 else
                                 {
                                     strVariable = GetNextParameterizedVariable();
-                                    // Integer comparisons go through UInt64, so the value must be
-                                    // a non-negative whole number. It is bound as BIGINT.
-                                    ulIntFieldVal = Convert.ToUInt64(TempFilterObj.m_FieldValue);
+                                    // Integer comparisons go through Int64, so the value must be a
+                                    // whole number that BIGINT holds. It is bound as BIGINT.
+                                    ulIntFieldVal = Convert.ToInt64(TempFilterObj.m_FieldValue);
                                     FilterClause.AppendFormat(" {0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName), strOperator, strVariable);
                                     TempFilterObj.m_FieldDataType = "BIGINT";
                                     TempFilterObj.m_FieldValueParameterized.Add(ulIntFieldVal.ToString());
@@ -465,8 +463,14 @@ namespace Welbeza.DataAccessLayer
 
                     case "DECIMAL":
                     {
-                        // The first VALUE node is read before the operator is checked, so every
-                        // DECIMAL criterion must contain it, even for IS.
+                        // IS and IS NOT compare with the literal NULL, so no value is read and no
+                        // parameter is added for them.
+                        if (strOperator.Trim().ToUpper() == "IS" || strOperator.Trim().ToUpper() == "IS NOT")
+                        {
+                            FilterClause.AppendFormat("{0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName), strOperator, "NULL");
+                            break;
+                        }
+                        // Every other operator reads the first VALUE node.
                         intDesVal = Convert.ToDecimal(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='1']").InnerText);
 
                         if (strOperator.Equals("BETWEEN"))
@@ -756,6 +760,11 @@ namespace Welbeza.DataAccessLayer
                     strFilterID = "";
                 }
 
+            }
+            // An id that ends the string is added too.
+            if (strFilterID != "")
+            {
+                AFilterTags.Add(Convert.ToInt32(strFilterID));
             }
             return AFilterTags;
         }        

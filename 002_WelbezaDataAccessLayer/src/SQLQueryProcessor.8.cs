@@ -63,7 +63,10 @@ namespace Welbeza.DataAccessLayer
 
                         if (HierarchyObj.SortSpecificationList.Count == 0)
                         {
-                               queryStrBuilder.AppendFormat("select {0} from (SELECT DISTINCT({0}), ROW_NUMBER() OVER (ORDER BY {2} {3}) AS ROWNUMBER FROM (select distinct(TE.{0}) from {1} as TE ", HierarchyObj.m_PrimaryKeyName, HierarchyObj.m_TableName, sortField, HierarchyObj.m_PagingSortFieldOrder);
+                               // A paging sort field other than the key is selected by the inner
+                               // query too, so that ROW_NUMBER can order by it.
+                               queryStrBuilder.AppendFormat("select {0} from (SELECT DISTINCT({0}), ROW_NUMBER() OVER (ORDER BY {2} {3}) AS ROWNUMBER FROM (select distinct(TE.{0}){4} from {1} as TE ", HierarchyObj.m_PrimaryKeyName, HierarchyObj.m_TableName, sortField, HierarchyObj.m_PagingSortFieldOrder,
+                                   sortField == HierarchyObj.m_PrimaryKeyName ? "" : ", TE." + sortField);
                       
                         }
                         else

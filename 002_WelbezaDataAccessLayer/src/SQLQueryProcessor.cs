@@ -151,6 +151,8 @@ namespace Welbeza.DataAccessLayer
 
                         SB_SelectQuery = new StringBuilder();
                         opError = FormTESelectQuery(TEObject, ref SB_SelectQuery);
+                        if (opError != null)
+                            goto Cleanup;
 
                         SB_SelectRIRFQuery = new StringBuilder();
                         opError = FormREandRFInsertQueriesWithAccessControl(TEObject, ref SB_SelectRIRFQuery);
@@ -320,7 +322,9 @@ namespace Welbeza.DataAccessLayer
                         }
 
                         StringBuilder SB_SearchQuery = new StringBuilder(256);
-                        FormSelectQuery_Scalar(ref SB_SearchQuery);
+                        opError = FormSelectQuery_Scalar(ref SB_SearchQuery);
+                        if (opError != null)
+                            goto Cleanup;
 
                         SB_SelectRIRFQuery = new StringBuilder();
                         opError = FormREandRFInsertQueriesWithAccessControl(TEObject, ref SB_SelectRIRFQuery);
@@ -424,6 +428,11 @@ namespace Welbeza.DataAccessLayer
                             }
                             else
                                 SortSequence = SL_SortedFileds.Count +1;
+                            // A place another sort already holds goes to the next free one.
+                            while (SL_SortedFileds.ContainsKey(SortSequence))
+                            {
+                                SortSequence++;
+                            }
                             SortClauseString = string.Format("{0}${1} {2}", TEObject.m_ObjectAliasName,
                                 SortSpecificationObj.m_SortFieldName, SortSpecificationObj.m_SortOrder);
 
@@ -686,6 +695,11 @@ namespace Welbeza.DataAccessLayer
                             //Build the retrieval of search.
                             opBuilder.Append(XMLReaderObj.ReadOuterXml());
                         }
+                    }
+                    // A query that returns no rows gives an empty result.
+                    if (opBuilder == null)
+                    {
+                        opBuilder = new StringBuilder();
                     }
                     RemoveXMLNameSpaceDeclarations(ref opBuilder);
                     SPOutputXML = opBuilder.ToString();                    

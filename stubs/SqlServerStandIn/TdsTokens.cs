@@ -139,7 +139,8 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// A parameter's TYPE_INFO and value, as SQLite takes it: the nullable integer, bit, float,
-        /// money, datetime and decimal types, NVARCHAR/NCHAR and VARBINARY/BINARY.
+        /// money, datetime and decimal types, NVARCHAR/NCHAR, NTEXT (a statement over 4000 characters)
+        /// and VARBINARY/BINARY.
         /// </summary>
         public object TypedValue()
         {
@@ -235,6 +236,12 @@ namespace SqlServerStandIn
                             value = Bytes(length);
                         }
                         return text ? (object)Encoding.Unicode.GetString(value) : value;
+                    }
+                case 0x63:
+                    {
+                        Bytes(4 + 5);
+                        int length = BitConverter.ToInt32(Bytes(4), 0);
+                        return length < 0 ? (object)DBNull.Value : Encoding.Unicode.GetString(Bytes(length));
                     }
                 default:
                     throw new NotSupportedException("Parameter type 0x" + type.ToString("X2", CultureInfo.InvariantCulture) + " is not supported by the stand-in.");

@@ -67,6 +67,8 @@ namespace Backend.Tests
             processor.InitializeDatabaseSetup(m_StandIn.ConnectionString);
             Assert.Equal(ConnectionState.Open, processor.ConnectionObj.State);
             Assert.Null(processor.TransactionObj);
+            processor.InitializeDatabaseSetup(m_StandIn.ConnectionString.TrimEnd(';'));
+            Assert.Equal(ConnectionState.Open, processor.ConnectionObj.State);
 
             processor.InitializeDatabaseSetup(m_StandIn.ConnectionString, true);
             Assert.Null(processor.CreateTable(Type("ROLLEDBACK", Field("ID", "BIGINT"))));
@@ -116,6 +118,19 @@ namespace Backend.Tests
             OMError error = processor.UpdateTable(Type("GADGET", Field("COLOR", "STRING", " OperationType='MODIFY'")), "WELBEZA");
             Assert.Equal(OMErrorCodes.QueryFailed, error.ErrorCode);
             Assert.Equal("use [WELBEZA] | ALTER TABLE GADGET ALTER COLUMN COLOR NVARCHAR (20) NULL | use [WELBEZA]", ReceivedSince(before).Trim());
+
+            // A BOOLEAN field needs no size and ISMANDATORY may be left out, as CreateTable takes them.
+            Assert.Null(processor.UpdateTable(Type("GADGET", "<FIELD OperationType='NEW'><FIELDNAME>ACTIVE</FIELDNAME><FIELDTYPE>BOOLEAN</FIELDTYPE></FIELD>")));
+            Assert.Equal("y", m_StandIn.Run("UPDATE GADGET SET ACTIVE = 'y'; SELECT ACTIVE FROM GADGET WHERE GADGETID = 1"));
+            before = m_StandIn.Server.ReceivedStatements.Count;
+            Assert.Equal(OMErrorCodes.QueryFailed, processor.UpdateTable(Type("GADGET", "<FIELD OperationType='MODIFY'><FIELDNAME>ACTIVE</FIELDNAME><FIELDTYPE>BOOLEAN</FIELDTYPE></FIELD>")).ErrorCode);
+            Assert.Equal("ALTER TABLE GADGET ALTER COLUMN ACTIVE NVARCHAR (1) NULL", ReceivedSince(before).Trim());
+            // A currency field is added as NULL columns, as every other field is, so a table with rows takes it.
+            before = m_StandIn.Server.ReceivedStatements.Count;
+            processor.UpdateTable(Type("GADGET", "<FIELD OperationType='NEW'><FIELDNAME>PRICE</FIELDNAME><FIELDTYPE>CURRENCY</FIELDTYPE><ISMANDATORY>TRUE</ISMANDATORY></FIELD>"));
+            Assert.Equal("ALTER TABLE [GADGET] ADD [PRICE_C] NVARCHAR (25)NULL,[PRICE_A] MONEY NULL", ReceivedSince(before).Trim());
+            // A table whose schema names no primary key has no stored XML to remove.
+            Assert.Null(processor.UpdateTable(Type("GADGET2", Field("DOC", "XML", " OperationType='DELETE'"))));
         }
 
         [Fact]
@@ -163,6 +178,16 @@ namespace Backend.Tests
             input.AccessCheckRequired = true;
             input.UserID = "5 OR 1=1";
             Assert.Equal(OMErrorCodes.PREPAREDYNAMICSTRUCTUREQUERY, processor.UpdateRecords(input, out output).ErrorCode);
+
+            // 1001 ids go in chunks of 1000, cut after the 1000th id even where its text stands inside an earlier id.
+            string ids = "15," + string.Join(",", Enumerable.Range(1000, 998)) + ",5,2000";
+            input.AccessCheckRequired = false;
+            input.FilterListXML = "<FILTERLIST><FILTER><EXPRESSION>ITEMID</EXPRESSION><OPERATOR>IN</OPERATOR><EXPRESSIONVALUE>(" + ids + ")</EXPRESSIONVALUE></FILTER></FILTERLIST>";
+            before = m_StandIn.Server.ReceivedStatements.Count;
+            processor.UpdateRecords(input, out output);
+            sent = ReceivedSince(before);
+            Assert.Contains("INSERT INTO @TEOBJECT (FILTEREDOBJID) SELECT 15 UNION ALL SELECT 1000 UNION ALL", sent);
+            Assert.Contains("UNION ALL SELECT 1997 UNION ALL SELECT 5 INSERT INTO @TEOBJECT (FILTEREDOBJID) SELECT 2000 UPDATE", sent);
         }
 
         [Fact]
@@ -191,6 +216,9 @@ namespace Backend.Tests
             Assert.Equal("<ITEMS>Widget,Gadget</ITEMS>", xml);
             Assert.Null(processor.ExecuteDynamicSQLEx(ref sql, m_StandIn.ConnectionString, null, ref fragments));
             Assert.Equal("<ITEM><NAME>Widget</NAME><CREATED /></ITEM><ITEM><NAME>Gadget</NAME><CREATED /></ITEM>", fragments);
+            sql = "SELECT NAME FROM ALENT_ITEM WHERE ITEMID < 0";
+            Assert.Null(processor.ExecuteDynamicSQLEx(ref sql, m_StandIn.ConnectionString, null, ref fragments));
+            Assert.Equal("", fragments);
             Assert.Equal(OMErrorCodes.EXCEPTION, processor.ExecuteDynamicSQL("SELECT 1", "Data Source=127.0.0.1,1;Nonsense=1;", null, ref xml).ErrorCode);
         }
 

@@ -45,6 +45,7 @@ namespace Backend.Tests
                 + "<FIELD><FIELDNAME>ratio</FIELDNAME><FIELDTYPE>DECIMAL</FIELDTYPE></FIELD>"
                 + "<FIELD><FIELDNAME>made</FIELDNAME><FIELDTYPE>DATETIME</FIELDTYPE></FIELD>"
                 + "<FIELD><FIELDNAME>notes</FIELDNAME><FIELDTYPE>TEXT</FIELDTYPE></FIELD>"
+                + "<FIELD><FIELDNAME>body</FIELDNAME><FIELDTYPE>XMLTEXT</FIELDTYPE></FIELD>"
                 + "<FIELD><FIELDNAME>doc</FIELDNAME><FIELDTYPE>XML</FIELDTYPE></FIELD></FIELDCOLLECTION></TYPE>", ref query);
 
             Assert.Null(error);

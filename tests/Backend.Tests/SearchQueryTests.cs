@@ -72,6 +72,35 @@ namespace Backend.Tests
             return search;
         }
 
+        /// <summary>NOTE (tag 1) with Child (tag 2) under it, the child paged and sorted as given.</summary>
+        private static NSearchCommon NoteSearch(HierarchyObject Child, params SortSpecification[] Sorts)
+        {
+            var search = new NSearchCommon();
+            var note = new HierarchyObject
+            {
+                m_TagID = 1, m_CollectionName = "NOTES", m_ObjectTypeName = "NOTE", m_ObjectType = "FACET", m_ObjectTypeID = 20,
+                m_TableName = "ALFCT_NOTE", m_PrimaryKeyName = "NOTEID", m_ObjectAliasName = "NOTE"
+            };
+            note.FieldCollectionList.Add(new FieldCollection { m_FieldName = "NOTEID", m_Alias = "NOTEID", m_FieldDataType = "BIGINT", m_IsPrimaryKey = true, m_IsSortRequested = true, m_SortType = "ASC" });
+            Child.m_TagID = 2;
+            Child.m_ParentID = 1;
+            Child.m_RelatedObjectLevel = 1;
+            Child.m_DoPaging = true;
+            Child.m_PageNumber = 1;
+            Child.m_RecordsPerPage = 10;
+            Child.SortSpecificationList.AddRange(Sorts);
+            search.HierarchyObjectList.Add(note);
+            search.HierarchyObjectList.Add(Child);
+            search.SortPartitionList.Add(new SortPartition { m_NodeID = 1, SiblingList = { new Sibling { m_SortPartitionID = 5, m_SortValue = "1" } } });
+            search.SortPartitionList.Add(new SortPartition
+            {
+                m_NodeID = 2, m_ParentID = 1, m_SortPartitionID = 5, m_SortPartitionColumnName = "SP1", m_StartColumnNumber = 7,
+                PredecessorList = { new Predecessor { m_PredecessorID = 1, m_NumberofFields = 1, m_StartColumnNumber = 5 } }
+            });
+            search.m_TotalNumberOfFields = 6;
+            return search;
+        }
+
         private string PrepareSearch(NSearchCommon Search, out OMError Error)
         {
             SQLQueryProcessor processor = m_StandIn.NewProcessor();
@@ -160,6 +189,97 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void PagedSearchesNumberTheirRowsByTheSortedColumns()
+        {
+            OMError error;
+            NSearchCommon search = ItemSearch();
+            search.HierarchyObjectList[0].m_DoPaging = true;
+            search.HierarchyObjectList[0].m_PageNumber = 2;
+            search.HierarchyObjectList[0].m_RecordsPerPage = 10;
+            search.HierarchyObjectList[0].m_PagingSortField = "NAME";
+            string sql = PrepareSearch(search, out error);
+            Assert.Null(error);
+            Assert.Contains("select ITEMID from (SELECT DISTINCT(ITEMID), ROW_NUMBER() OVER (ORDER BY NAME ) AS ROWNUMBER FROM (select distinct(TE.ITEMID), TE.NAME from ALENT_ITEM as TE WHERE", sql);
+
+            var subNote = new HierarchyObject { m_RelationshipName = "SUBNOTE", m_RelationshipTypeID = 9, m_CollectionName = "SUBNOTES", m_ObjectTypeName = "NOTE", m_ObjectType = "FACET",
+                m_ObjectTypeID = 20, m_TableName = "ALFCT_NOTE", m_PrimaryKeyName = "NOTEID", m_ObjectAliasName = "SUBNOTE" };
+            sql = PrepareSearch(NoteSearch(subNote, new SortSpecification { m_SortFieldName = "BODY", m_SortOrder = "DESC" }), out error);
+            Assert.Null(error);
+            Assert.Contains("SELECT ALASSEMBLY.CONTAINSID, TEOBJECT_ALIAS.FILTEREDOBJID, row_number() OVER (ORDER BY ALFCT_NOTE_ALIAS.BODY DESC ) AS ROWNUMBER, BODY FROM ALOM_ASSEMBLY ALASSEMBLY", sql);
+
+            var item = new HierarchyObject { m_RelationshipName = "HASNOTE", m_RelationshipTypeID = 8, m_CollectionName = "ITEMS", m_ObjectTypeName = "ITEM", m_ObjectType = "ENTITY",
+                m_ObjectTypeID = 10, m_TableName = "ALENT_ITEM", m_PrimaryKeyName = "ITEMID", m_ObjectAliasName = "ITEM" };
+            search = NoteSearch(item);
+            search.m_Paging = true;
+            sql = PrepareSearch(search, out error);
+            Assert.Null(error);
+            Assert.Contains("SELECT ENTITYID, FILTEREDOBJID FROM ( SELECT ASSOENTFCT.ENTITYID, TEOBJECT_ALIAS.FILTEREDOBJID, row_number() OVER (ORDER BY (ASSOENTFCT.ENTITYID) ASC) AS ROWNUMBER FROM ALOM_ASSOENTITYFACET ASSOENTFCT", sql);
+            Assert.Contains("count(*) as [Paging!1!TotalRecordCount] FROM ALOM_ASSOENTITYFACET ASSOENTFCT INNER JOIN @TEOBJECT", sql);
+        }
+
+        [Fact]
+        public void AggregatesGroupByEveryShownFieldAndKeepTheColumnCount()
+        {
+            OMError error;
+            NSearchCommon search = ItemSearch();
+            search.HierarchyObjectList[0].AggregateAttrList.Add(new AggregateAttributes { m_FunctionName = "COUNT", m_FieldName = "PNAME", m_Alias = "PARTS", m_RelationshipName = "OWNS" });
+            search.HierarchyObjectList[0].AggregateAttrList.Add(new AggregateAttributes { m_FunctionName = "MAX", m_FieldName = "NAME", m_Alias = "LAST" });
+            search.m_TotalNumberOfFields = 8;
+            string sql = PrepareSearch(search, out error);
+            Assert.Null(error);
+            Assert.Contains("NULL AS [ITEM!2!PARTS!ELEMENT], NULL AS [ITEM!2!LAST!ELEMENT]", sql);
+            Assert.Contains("UNION SELECT 2 AS TAG, 1 AS PARENT, NULL, NULL, TE.ITEMID, ISNULL(TE.NAME,''''), NULL, MAX(ISNULL(TE.NAME,'''')) FROM @TEOBJECT AS TEEU INNER JOIN ALENT_ITEM AS TE ON TE.ITEMID = TEEU.FILTEREDOBJID GROUP BY TE.ITEMID, TE.NAME ORDER BY", sql);
+
+            search = ItemSearch();
+            search.HierarchyObjectList[0].FieldCollectionList.Clear();
+            search.HierarchyObjectList[0].AggregateAttrList.Add(new AggregateAttributes { m_FunctionName = "COUNT", m_FieldName = "ITEMID", m_Alias = "ITEMS" });
+            sql = PrepareSearch(search, out error);
+            Assert.Null(error);
+            Assert.Contains("UNION SELECT 2 AS TAG, 1 AS PARENT, NULL, NULL, COUNT(ISNULL(TE.ITEMID,'''')) FROM @TEOBJECT AS TEEU INNER JOIN ALENT_ITEM AS TE ON TE.ITEMID = TEEU.FILTEREDOBJID ORDER BY", sql);
+        }
+
+        [Fact]
+        public void ChildFiltersThroughARecursiveRelationshipJoinTheRelatedRow()
+        {
+            OMError error;
+            NSearchCommon search = ItemWithPartsSearch();
+            search.HierarchyObjectList[1].FilterCollectionList.Add(new FilterCollection { m_FilterID = 4, m_FieldName = "PNAME", m_Operator = "EQUALTO", m_FieldValue = "Axle", m_RelationshipName = "SUBPART", m_IsParent = "BOTTOMUP" });
+            string sql = PrepareSearch(search, out error);
+            Assert.Null(error);
+            Assert.Matches(@"INNER JOIN ALENT_PART ALENT_PART_ALIAS ON ALENT_PART_ALIAS.PARTID = ASSEMBLY.CONTAINSID INNER JOIN ALOM_ASSEMBLY (ASSEMBLY\d+) ON \1.CONTAINERID = ALENT_PART_ALIAS.PARTID INNER JOIN ALENT_PART (ALENT_PART\d+) ON \1.CONTAINSID = \2.PARTID WHERE", sql);
+
+            search = ItemWithPartsSearch();
+            search.HierarchyObjectList[1].FilterCollectionList.Add(new FilterCollection { m_FilterID = 4, m_FieldName = "PNAME", m_Operator = "EQUALTO", m_FieldValue = "Axle", m_RelationshipName = "SUBPART", m_IsParent = "TOPDOWN" });
+            sql = PrepareSearch(search, out error);
+            Assert.Matches(@"INNER JOIN ALOM_ASSEMBLY (ASSEMBLY\d+) ON \1.CONTAINSID = ALENT_PART_ALIAS.PARTID INNER JOIN ALENT_PART (ALENT_PART\d+) ON \1.CONTAINERID = \2.PARTID WHERE", sql);
+        }
+
+        [Fact]
+        public void FileSystemRowsKeepTheColumnsOfTheStructure()
+        {
+            OMError error;
+            NSearchCommon search = ItemSearch();
+            var files = new HierarchyObject
+            {
+                m_TagID = 2, m_ParentID = 1, m_IsRelatedEntity = true, m_RelationshipName = "AL$FILESYSTEM_AL$", m_RelatedObjectLevel = 1,
+                m_CollectionName = "FILES", m_ObjectTypeName = "FILE", m_ObjectType = "ENTITY", m_TableName = "ALFS_FILE", m_PrimaryKeyName = "FILEID"
+            };
+            files.CustomFieldCollectionList.Add(new FieldCollection { m_FieldName = "ATTACHMENT", m_FieldDataType = "FILE" });
+            search.HierarchyObjectList.Add(files);
+            search.SortPartitionList.Add(new SortPartition { m_NodeID = 1 });
+            search.SortPartitionList.Add(new SortPartition
+            {
+                m_NodeID = 2, m_ParentID = 1, m_SortPartitionColumnName = "SP1", m_StartColumnNumber = 7,
+                PredecessorList = { new Predecessor { m_PredecessorID = 1, m_NumberofFields = 2, m_StartColumnNumber = 5 }, new Predecessor { m_PredecessorID = 1, m_StartColumnNumber = 7 } }
+            });
+            search.m_TotalNumberOfFields = 8;
+            string sql = PrepareSearch(search, out error);
+            Assert.Null(error);
+            Assert.Contains("NULL AS [ITEM!2!NAME!ELEMENT], NULL AS [FILESYSTEM!3!], NULL AS [FILE!4!] UNION", sql);
+            Assert.Contains("UNION SELECT 3 AS TAG, 2 AS PARENT , NULL, NULL, TEOBJECT_ALIAS.FILTEREDOBJID , NULL, NULL, NULL FROM @TEOBJECT AS TEOBJECT_ALIAS", sql);
+        }
+
+        [Fact]
         public void FlatSearchQueryJoinsTemporaryTables()
         {
             SQLQueryProcessor processor = m_StandIn.NewProcessor();
@@ -172,6 +292,15 @@ namespace Backend.Tests
             Assert.Contains("SELECT ITEM.ITEMID AS ITEM$ITEMID,ITEM.NAME AS ITEM$NAME,PART.PARTID AS PART$PARTID,PART.PNAME AS PART$PNAME FROM #TEOBJECT TEOBJECT_ALIAS LEFT OUTER JOIN ALENT_ITEM AS ITEM ON TEOBJECT_ALIAS.FILTEREDOBJID = ITEM.ITEMID", text);
             Assert.Contains("LEFT OUTER JOIN #REOWNS0 REOWNS0_ALIAS ON ITEM.ITEMID = REOWNS0_ALIAS.FILTEREDOBJID LEFT OUTER JOIN ALENT_PART AS PART ON PART.PARTID = REOWNS0_ALIAS.OWNS1", text);
             Assert.Contains("EXECUTE sp_executesql @SQLString, @ParmDefinition, @Var0,@Var1,@Var2", text);
+
+            search = ItemSearch();
+            search.HierarchyObjectList[0].FieldCollectionList.Insert(0, new FieldCollection { m_FieldName = "PRICE", m_Alias = "PRICE", m_FieldDataType = "CURRENCY" });
+            search.HierarchyObjectList[0].SortSpecificationList.Add(new SortSpecification { m_SortFieldName = "NAME", m_SortOrder = "DESC", m_SortSequence = 2 });
+            search.HierarchyObjectList[0].SortSpecificationList.Add(new SortSpecification { m_SortFieldName = "ITEMID", m_SortOrder = "ASC" });
+            Assert.Null(processor.PrepareDynamicSQL_Scalar(ref search, ref sql));
+            text = SqlText.Squeeze(sql);
+            Assert.Contains("SELECT ITEM.PRICE_C AS ITEM$PRICE_C,ITEM.PRICE_A AS ITEM$PRICE_A,ITEM.ITEMID AS ITEM$ITEMID,", text);
+            Assert.Contains("ORDER BY ITEM$NAME DESC,ITEM$ITEMID ASC", text);
         }
 
         private static string FilterString(string FieldName, string Operator, string Value, out FilterCollection Filter, string FilterXML = null)
@@ -232,6 +361,8 @@ namespace Backend.Tests
             Assert.Equal("MONEY", filter.m_FieldDataType);
             Assert.Equal("TE.WEIGHT > @PARAM1", FilterString("WEIGHT", "GREATERTHAN", "", out filter, "<FILTER><EXPRESSIONVALUE><VALUE Order='1'>10.75</VALUE></EXPRESSIONVALUE></FILTER>"));
             Assert.Equal("DECIMAL(30,4)", filter.m_FieldDataType);
+            Assert.Equal("TE.WEIGHT IS NULL", FilterString("WEIGHT", "IS", "NULL", out filter, "<FILTER><EXPRESSIONVALUE><VALUE Order='1'>NULL</VALUE></EXPRESSIONVALUE></FILTER>"));
+            Assert.Empty(filter.m_ParameterizedVariables);
             Assert.Equal("ERROR FieldName NOPE Not Found", FilterString("NOPE", "EQUALTO", "x", out filter));
         }
 
@@ -287,7 +418,7 @@ namespace Backend.Tests
             {
                 yield return new object[] { range.Key, " BETWEEN ", new[] { range.Value[0], range.Value[1].AddSeconds(86399) } };
             }
-            yield return new object[] { "LESS_THAN_TODAY", " < ", new[] { today.AddSeconds(-1) } };
+            yield return new object[] { "LESS_THAN_TODAY", " < ", new[] { today } };
             yield return new object[] { "LESS_THAN_EQUALTO_TODAY", " <= ", new[] { today.AddSeconds(86399) } };
             yield return new object[] { "GREATER_THAN_TODAY", " > ", new[] { today.AddSeconds(86399) } };
             yield return new object[] { "GREATER_THAN_EQUALTO_TODAY", " >= ", new[] { today } };
@@ -331,6 +462,8 @@ namespace Backend.Tests
             note.AppendChild(note.OwnerDocument.CreateElement("FULLTEXTENABLED")).InnerText = "TRUE";
             Assert.Null(processor.SearchSubFacetsForQueryString(note, "ENTITY", 10, dummy, "DummyField", "steel \"hex bolt\"", ref fullText));
             Assert.EndsWith("and ( CONTAINS((BODY,TITLE),N'' (\"*steel*\") AND (\"*hex bolt*\") '') )", fullText);
+            Assert.Null(processor.SearchSubFacetsForQueryString(note, "ENTITY", 10, dummy, "DummyField", "\"steel\" bolt \"hex nut\"", ref fullText));
+            Assert.EndsWith("N'' (\"*steel*\") AND (\"*bolt*\") AND (\"*hex nut*\") '') )", fullText);
 
             Assert.Null(processor.SearchTargetObjectForQueryStringInFile(item, "the steel bolt", "HASNOTE", ref itemFiles));
             Assert.Equal(" INSERT INTO @SSFILTEREDTABLE (SSOBJECTID) SELECT ITEMID FROM ALENT_ITEM  INNER JOIN ALOM_ASSOENTITYFACET ON ALENT_ITEM.ITEMID = ALOM_ASSOENTITYFACET.ENTITYID  INNER JOIN ALFCT_NOTE ON ALOM_ASSOENTITYFACET.FACETID = ALFCT_NOTE.NOTEID "
