@@ -37,8 +37,8 @@ namespace Welbeza.DataAccessLayer
             long ulIntFieldVal = 0;
             decimal bigIntDesVal = 0;
             decimal intDesVal = 0;
-            float fltFloatFieldVal=0;
-            float fltFieldVal = 0;
+            double fltFloatFieldVal=0;
+            double fltFieldVal = 0;
             XmlNode xmlExpNode = null;
             XmlNode xmlExpValNode = null;
             XmlNode xmlExpTypeNode = null;
@@ -506,13 +506,12 @@ namespace Welbeza.DataAccessLayer
                             {
                                 strVariable = GetNextParameterizedVariable();
                                 strVariable1 = GetNextParameterizedVariable();
-                                fltFloatFieldVal = Convert.ToSingle(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='1']").InnerText);
-                                fltFieldVal = Convert.ToSingle(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='2']").InnerText);
+                                fltFloatFieldVal = Convert.ToDouble(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='1']").InnerText);
+                                fltFieldVal = Convert.ToDouble(TempFilterObj.m_XMLNode.SelectSingleNode("EXPRESSIONVALUE/VALUE[@Order='2']").InnerText);
 
                                 FilterClause.AppendFormat(" {0} {1} {2} AND {3} ", (TableAliasName + "." + TempFilterObj.m_FieldName), strOperator, strVariable, strVariable1);
                                 TempFilterObj.m_FieldDataType = "FLOAT";
-                                // Bounds pass through float, so decimal inputs may be rounded to
-                                // single precision before they are bound.
+                                // Bounds pass through double, the precision of a FLOAT column.
                                 TempFilterObj.m_FieldValueParameterized.Add(fltFloatFieldVal.ToString());
                                 TempFilterObj.m_FieldValueParameterized.Add(fltFieldVal.ToString());
                                 TempFilterObj.m_ParameterizedVariables.Add(strVariable);
@@ -568,7 +567,7 @@ namespace Welbeza.DataAccessLayer
                                 {
 
                                     strVariable = GetNextParameterizedVariable();
-                                    fltFloatFieldVal = Convert.ToSingle(TempFilterObj.m_FieldValue);
+                                    fltFloatFieldVal = Convert.ToDouble(TempFilterObj.m_FieldValue);
                                     FilterClause.AppendFormat(" {0} {1} {2} ", (TableAliasName + "." + TempFilterObj.m_FieldName), strOperator, strVariable);
                                     TempFilterObj.m_FieldDataType = "FLOAT";
                                     TempFilterObj.m_FieldValueParameterized.Add(fltFloatFieldVal.ToString());

@@ -396,6 +396,7 @@ namespace Welbeza.DataAccessLayer
             int SortSequence = 0;
             string SortClauseString = null;
             bool IsCurrencyType = false;
+            string SortColumnName = null;
             SL_SortedFileds = new System.Collections.SortedList();
 
             foreach (HierarchyObject TEObject in m_NSearchCommonObj.HierarchyObjectList)
@@ -405,6 +406,7 @@ namespace Welbeza.DataAccessLayer
                     foreach (SortSpecification SortSpecificationObj in TEObject.SortSpecificationList)
                     {
                         IsCurrencyType = false;
+                        SortColumnName = SortSpecificationObj.m_SortFieldName;
                         foreach (FieldCollection FieldCollectionObj in TEObject.FieldCollectionList)
                         {
                             if (FieldCollectionObj.m_FieldName == SortSpecificationObj.m_SortFieldName)
@@ -412,6 +414,12 @@ namespace Welbeza.DataAccessLayer
                                 if (FieldCollectionObj.m_FieldDataType.ToUpper() == "CURRENCY")
                                 {
                                     IsCurrencyType = true;
+                                }
+                                // The select list names the column by the field's alias, as
+                                // FormSelectQuery_Scalar writes it.
+                                if (!string.IsNullOrEmpty(FieldCollectionObj.m_Alias))
+                                {
+                                    SortColumnName = FieldCollectionObj.m_Alias;
                                 }
                                 break;
                             }
@@ -434,7 +442,7 @@ namespace Welbeza.DataAccessLayer
                                 SortSequence++;
                             }
                             SortClauseString = string.Format("{0}${1} {2}", TEObject.m_ObjectAliasName,
-                                SortSpecificationObj.m_SortFieldName, SortSpecificationObj.m_SortOrder);
+                                SortColumnName, SortSpecificationObj.m_SortOrder);
 
                             SL_SortedFileds.Add(SortSequence, SortClauseString);
                         }
@@ -755,6 +763,7 @@ namespace Welbeza.DataAccessLayer
 
                 CommandObj.CommandType = System.Data.CommandType.StoredProcedure;
                 CommandObj.Connection = ConnectionObj;
+                CommandObj.Transaction = TransactionObj;
                 CommandObj.CommandText = StoredProcedureName;
                 try
                 {

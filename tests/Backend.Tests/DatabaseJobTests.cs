@@ -260,6 +260,15 @@ namespace Backend.Tests
             Assert.Equal("Gadget", processor.DataReaderObj[0]);
             Assert.False(processor.DataReaderObj.Read());
             processor.DataReaderObj.Close();
+
+            // A procedure runs inside the transaction the database was opened with.
+            var inTransaction = new SQLQueryProcessor { TenantName = StandInFixture.Tenant, OMDataManager = new DataManager(StandInFixture.Tenant) };
+            inTransaction.InitializeDatabaseSetup(m_StandIn.ConnectionString, true);
+            result = null;
+            OMError error = inTransaction.ExecuteStoredProcedure("ITEMSFROM", "<PARAMETERS><PARAMETER><TYPE>INTEGER</TYPE><NAME>@FIRST</NAME><VALUE>2</VALUE></PARAMETER></PARAMETERS>", ref result);
+            inTransaction.TransactionObj.Rollback();
+            Assert.Null(error);
+            Assert.Equal("Gadget", result);
         }
 
         [Fact]

@@ -21,6 +21,7 @@ namespace Backend.Tests
             + "<FIELD><FIELDNAME>TAGS</FIELDNAME><FIELDTYPE>STRING</FIELDTYPE><FIELDSIZE>50</FIELDSIZE><ISNAMEDHIERARCHY>TRUE</ISNAMEDHIERARCHY><FIELDUITYPE>MULTISELECT</FIELDUITYPE></FIELD>"
             + "<FIELD><FIELDNAME>PRICE</FIELDNAME><FIELDTYPE>CURRENCY</FIELDTYPE><FIELDSIZE>8</FIELDSIZE></FIELD>"
             + "<FIELD><FIELDNAME>WEIGHT</FIELDNAME><FIELDTYPE>DECIMAL</FIELDTYPE><FIELDSIZE>8</FIELDSIZE></FIELD>"
+            + "<FIELD><FIELDNAME>RATIO</FIELDNAME><FIELDTYPE>FLOAT</FIELDTYPE><FIELDSIZE>8</FIELDSIZE></FIELD>"
             + "<FIELD><FIELDNAME>CREATED</FIELDNAME><FIELDTYPE>DATETIME</FIELDTYPE><FIELDSIZE>8</FIELDSIZE></FIELD>"
             + "</FIELDCOLLECTION></TYPE>";
 
@@ -295,12 +296,14 @@ namespace Backend.Tests
 
             search = ItemSearch();
             search.HierarchyObjectList[0].FieldCollectionList.Insert(0, new FieldCollection { m_FieldName = "PRICE", m_Alias = "PRICE", m_FieldDataType = "CURRENCY" });
+            search.HierarchyObjectList[0].FieldCollectionList[2].m_Alias = "LABEL";
             search.HierarchyObjectList[0].SortSpecificationList.Add(new SortSpecification { m_SortFieldName = "NAME", m_SortOrder = "DESC", m_SortSequence = 2 });
             search.HierarchyObjectList[0].SortSpecificationList.Add(new SortSpecification { m_SortFieldName = "ITEMID", m_SortOrder = "ASC" });
             Assert.Null(processor.PrepareDynamicSQL_Scalar(ref search, ref sql));
             text = SqlText.Squeeze(sql);
             Assert.Contains("SELECT ITEM.PRICE_C AS ITEM$PRICE_C,ITEM.PRICE_A AS ITEM$PRICE_A,ITEM.ITEMID AS ITEM$ITEMID,", text);
-            Assert.Contains("ORDER BY ITEM$NAME DESC,ITEM$ITEMID ASC", text);
+            Assert.Contains("ITEM.NAME AS ITEM$LABEL", text);
+            Assert.Contains("ORDER BY ITEM$LABEL DESC,ITEM$ITEMID ASC", text);
         }
 
         private static string FilterString(string FieldName, string Operator, string Value, out FilterCollection Filter, string FilterXML = null)
@@ -363,6 +366,8 @@ namespace Backend.Tests
             Assert.Equal("DECIMAL(30,4)", filter.m_FieldDataType);
             Assert.Equal("TE.WEIGHT IS NULL", FilterString("WEIGHT", "IS", "NULL", out filter, "<FILTER><EXPRESSIONVALUE><VALUE Order='1'>NULL</VALUE></EXPRESSIONVALUE></FILTER>"));
             Assert.Empty(filter.m_ParameterizedVariables);
+            Assert.Equal("TE.RATIO > @PARAM1", FilterString("RATIO", "GREATERTHAN", "12345.678", out filter));
+            Assert.Equal("12345.678", filter.m_FieldValueParameterized[0]);
             Assert.Equal("ERROR FieldName NOPE Not Found", FilterString("NOPE", "EQUALTO", "x", out filter));
         }
 
