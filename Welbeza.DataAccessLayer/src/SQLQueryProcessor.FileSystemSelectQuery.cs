@@ -49,10 +49,10 @@ namespace Welbeza.DataAccessLayer
 			HierarchyObject ObjectinHier = null;
 			bool boolbinder = false;
 			bool boolfile = false;
-			string stramt = null;
+			string binderFieldName = null;
 			string tableVarAlias = null;
 			string tableVarAliasTemp = null;
-			string stramt1 = null;
+			string fileFieldName = null;
 			StringBuilder BinderandFileSelect2 = null;
 			StringBuilder fileSortSelect = null;
 			bool boolbinderrun = false;
@@ -612,7 +612,7 @@ namespace Welbeza.DataAccessLayer
 								binderSelect.AppendFormat(binderSelect_New.ToString());
 								BinderandFileSelect_New.Remove(0, BinderandFileSelect_New.Length);
 								BinderandFileSelect_New.AppendFormat(BinderandFileSelect1.ToString());
-								stramt = fc.m_FieldName;
+								binderFieldName = fc.m_FieldName;
 								BinderStartPosition = lastActualValidColumn;
 								binderItr++;
 								foreach (DictionaryEntry de in m_NSearchCommonObj.m_BinderFields)
@@ -686,7 +686,7 @@ namespace Welbeza.DataAccessLayer
 								binderSelect.AppendFormat(" FROM ALFS_BINDER AS ALFSB INNER JOIN @{0} AS {1} ON ALFSB.OBJECTID = {1}.{2} INNER JOIN {3} AS {4}", ObjectPredecessor.m_EveryOneUserTableName.Trim(), tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable, ObjectPredecessor.m_TableName, tableVarAliasTemp);
 								binderSelect.AppendFormat(" ON {0}.{1} =  {2}.{3} ", tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable, tableVarAliasTemp, ObjectPredecessor.m_PrimaryKeyName);
 								binderSelect.AppendFormat(JoinQuery_Temp.ToString());
-								binderSelect.AppendFormat(" INNER JOIN ALOM_SCHEMA AS ALSC ON ALFSB.SCHEMAID = ALSC.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1} ", stramt, ObjectPredecessor.m_ObjectTypeID);
+								binderSelect.AppendFormat(" INNER JOIN ALOM_SCHEMA AS ALSC ON ALFSB.SCHEMAID = ALSC.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1} ", binderFieldName, ObjectPredecessor.m_ObjectTypeID);
 
 								REandRFSelectQuery.AppendFormat(binderSelect.ToString());
 								// The folder-file row leaves the folder columns empty: one NULL
@@ -780,7 +780,7 @@ namespace Welbeza.DataAccessLayer
 								BinderandFileSelect_New.AppendFormat(" INNER JOIN ALFS_ASSOFILEBINDER AS ASSOFB ON ALFSF.FILEID = ASSOFB.FILEID INNER JOIN ALFS_BINDER AS ALFSB ON ASSOFB.BINDERID = ALFSB.BINDERID AND ALFSF.SCHEMAID = ALFSB.SCHEMAID INNER JOIN {0} AS {1} ", ObjectPredecessor.m_TableName, tableVarAliasTemp);
 								BinderandFileSelect_New.AppendFormat(" ON {0}.{1} = {2}.{3} ", tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable, tableVarAliasTemp, ObjectPredecessor.m_PrimaryKeyName);
 								BinderandFileSelect_New.AppendFormat(JoinQuery_Temp.ToString());
-								BinderandFileSelect_New.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON ALSC.SCHEMAID = ALFSF.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1}",stramt,ObjectPredecessor.m_ObjectTypeID);
+								BinderandFileSelect_New.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON ALSC.SCHEMAID = ALFSF.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1}",binderFieldName,ObjectPredecessor.m_ObjectTypeID);
 
 								REandRFSelectQuery.AppendFormat(BinderandFileSelect_New.ToString());
 
@@ -795,7 +795,7 @@ namespace Welbeza.DataAccessLayer
 								fileSelect = AddNullstoQuery(FileendPosition - 1 - Filecolumn, fileSelect);
 								if (fc.m_FieldDataType.ToUpper() == "FILE")
 								{
-									stramt1 = fc.m_FieldName;
+									fileFieldName = fc.m_FieldName;
 									foreach (DictionaryEntry de in m_NSearchCommonObj.m_FileFields)
 									{
 										lastActualValidColumn++;
@@ -864,7 +864,7 @@ namespace Welbeza.DataAccessLayer
 									fileSelect.AppendFormat(" FROM ALFS_FILE AS ALFSF INNER JOIN @{0} AS {1} ON ALFSF.OBJECTID = {1}.{2} ", ObjectPredecessor.m_EveryOneUserTableName.Trim(), tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable);
 									fileSelect.AppendFormat(" INNER JOIN {0} AS {1} ON {1}.{2} = {3}.{4} ",ObjectPredecessor.m_TableName, tableVarAliasTemp , ObjectPredecessor.m_PrimaryKeyName,  tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable);
 									fileSelect.AppendFormat(JoinQuery_Temp.ToString());
-									fileSelect.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON \tALSC.SCHEMAID = ALFSF.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1}",stramt1,ObjectPredecessor.m_ObjectTypeID);
+									fileSelect.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON \tALSC.SCHEMAID = ALFSF.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1}",fileFieldName,ObjectPredecessor.m_ObjectTypeID);
 
 									REandRFSelectQuery.AppendFormat(fileSelect.ToString());
 									// fileSelect is emptied once it has been appended, so the next
@@ -899,7 +899,7 @@ namespace Welbeza.DataAccessLayer
 								binderSelect.AppendFormat(binderSelect_New.ToString());
 								BinderandFileSelect_New.Remove(0, BinderandFileSelect_New.Length);
 								BinderandFileSelect_New.AppendFormat(BinderandFileSelect1.ToString());
-								stramt = fc.m_FieldName;
+								binderFieldName = fc.m_FieldName;
 								BinderStartPosition = lastActualValidColumn;
 								binderItr++;
 								foreach (DictionaryEntry de in m_NSearchCommonObj.m_BinderFields)
@@ -963,7 +963,7 @@ namespace Welbeza.DataAccessLayer
 								binderSelect.AppendFormat(" FROM ALFS_BINDER AS ALFSB INNER JOIN @{0} AS {1} ON ALFSB.OBJECTID = {1}.{2} INNER JOIN {3} AS {4}", ObjectPredecessor.m_EveryOneUserTableName.Trim(), tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable, ObjectPredecessor.m_TableName, tableVarAliasTemp);
 								binderSelect.AppendFormat(" ON {0}.{1} =  {2}.{3} ", tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable, tableVarAliasTemp, ObjectPredecessor.m_PrimaryKeyName);
 								binderSelect.AppendFormat(JoinQuery_Temp.ToString());
-								binderSelect.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON ALSC.SCHEMAID = ALFSB.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1}", stramt, ObjectPredecessor.m_ObjectTypeID);
+								binderSelect.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON ALSC.SCHEMAID = ALFSB.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1}", binderFieldName, ObjectPredecessor.m_ObjectTypeID);
 								REandRFSelectQuery.AppendFormat(binderSelect.ToString());
 								// The folder-file row repeats the layout above: NULLs over the
 								// folder columns plus one, then the association and file columns.
@@ -1052,7 +1052,7 @@ namespace Welbeza.DataAccessLayer
 								BinderandFileSelect_New.AppendFormat(JoinQuery_Temp.ToString());
 								// In this branch, the schema filter joins on the folder's schema
 								// ID, not the file's.
-								BinderandFileSelect_New.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON  ALSC.SCHEMAID = ALFSB.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}''AND ALSC.OBJECTTYPEID = {1}",stramt,ObjectPredecessor.m_ObjectTypeID);
+								BinderandFileSelect_New.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON  ALSC.SCHEMAID = ALFSB.SCHEMAID WHERE ALSC.FIELDNAME = ''{0}''AND ALSC.OBJECTTYPEID = {1}",binderFieldName,ObjectPredecessor.m_ObjectTypeID);
 								REandRFSelectQuery.AppendFormat(BinderandFileSelect_New.ToString());
 							}
 						}
@@ -1076,7 +1076,7 @@ namespace Welbeza.DataAccessLayer
 
 							if (fc.m_FieldDataType.ToUpper() == "FILE")
 							{
-								stramt1 = fc.m_FieldName;
+								fileFieldName = fc.m_FieldName;
 								foreach (DictionaryEntry de in m_NSearchCommonObj.m_FileFields)
 								{
 									lastActualValidColumn++;
@@ -1126,7 +1126,7 @@ namespace Welbeza.DataAccessLayer
 								fileSelect.AppendFormat(" FROM ALFS_FILE AS ALFSF INNER JOIN @{0} AS {1} ON ALFSF.OBJECTID = {1}.{2}", ObjectPredecessor.m_EveryOneUserTableName.Trim(), tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable);
 								fileSelect.AppendFormat(" INNER JOIN {0} AS {1} ON {1}.{2} = {3}.{4} ", ObjectPredecessor.m_TableName, tableVarAliasTemp, ObjectPredecessor.m_PrimaryKeyName, tableVarAlias, ObjectPredecessor.m_PrimaryKeyforTableVariable);
 								fileSelect.AppendFormat(JoinQuery_Temp.ToString());
-								fileSelect.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON ALSC.SCHEMAID = ALFSF.SCHEMAID WHERE  ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1} ", stramt1, ObjectPredecessor.m_ObjectTypeID);
+								fileSelect.AppendFormat(" INNER JOIN ALOM_SCHEMA ALSC ON ALSC.SCHEMAID = ALFSF.SCHEMAID WHERE  ALSC.FIELDNAME = ''{0}'' AND ALSC.OBJECTTYPEID = {1} ", fileFieldName, ObjectPredecessor.m_ObjectTypeID);
 								REandRFSelectQuery.AppendFormat(fileSelect.ToString());
 								fileSelect.Remove(0, fileSelect.Length);
 							}

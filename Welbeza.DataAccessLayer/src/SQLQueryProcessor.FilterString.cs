@@ -49,7 +49,7 @@ namespace Welbeza.DataAccessLayer
             string strVariable1;
 
             XmlNode objIsFieldMultiSelect = null;
-            string Idptr;
+            string tokenWithoutEscapedQuotes;
             string inclauses;
             IList<int> commasintokenlist;
             string[] tokenlist;
@@ -159,12 +159,12 @@ namespace Welbeza.DataAccessLayer
                     tokenlist = inputstring.Split(new string[] { "'',''" }, StringSplitOptions.None);
                     for (TokenIndex = 0; TokenIndex < tokenlist.Length; TokenIndex++)
                     {
-                        Idptr = tokenlist[TokenIndex];
+                        tokenWithoutEscapedQuotes = tokenlist[TokenIndex];
                         // Each "''''" run in a token is counted so that later positions can be
                         // moved back. Four characters of that run become one character in the
                         // value that splitEx sees, a difference of 3.
-                        Idptr = Idptr.Replace("''''",string.Empty);
-                        int count = ((tokenlist[TokenIndex].Length) - (Idptr.Length))/4;
+                        tokenWithoutEscapedQuotes = tokenWithoutEscapedQuotes.Replace("''''",string.Empty);
+                        int count = ((tokenlist[TokenIndex].Length) - (tokenWithoutEscapedQuotes.Length))/4;
                         commasintokenlist.Add(count);
                     }
                     

@@ -217,7 +217,7 @@ namespace Welbeza.DataAccessLayer
         private string prepareSearchString(string searchString)
         {
             string result = "";
-            string dumTestStr = "\"*$STR$*\"";
+            string searchTermTemplate = "\"*$STR$*\"";
             if (this.FTSLogicalOperator == null)
             {
                 this.FTSLogicalOperator = "AND";
@@ -263,7 +263,7 @@ namespace Welbeza.DataAccessLayer
                 if (!string.IsNullOrEmpty(strSearchItem))
                 {
                     string strCellVal = this.ReplaceEscapeCharacters(strSearchItem.Trim(), "CONTAINS");
-                    result = result + " (" + dumTestStr.Replace("$STR$", strCellVal.Replace("\"", "").Replace("'", " ")) + ") " + this.FTSLogicalOperator;
+                    result = result + " (" + searchTermTemplate.Replace("$STR$", strCellVal.Replace("\"", "").Replace("'", " ")) + ") " + this.FTSLogicalOperator;
                 }
             }
             return result.Substring(0, result.Length - this.FTSLogicalOperator.Length);
@@ -371,7 +371,7 @@ namespace Welbeza.DataAccessLayer
             string TableName = null;
             string PrimaryKey = null;
             string ObjectTypeName = null;
-            string FileantQuery = null;
+            string fileTextQuery = null;
             string[] arrString = null;
             bool isFileExist = false;
             System.Xml.XmlNode XMLNode = null;
@@ -417,8 +417,8 @@ namespace Welbeza.DataAccessLayer
                             continue;
                         }
                     }
-                    FileantQuery = this.GetFileTextQuery(strRelationshipName, TableName, PrimaryKey);
-                    if (string.IsNullOrEmpty(FileantQuery))
+                    fileTextQuery = this.GetFileTextQuery(strRelationshipName, TableName, PrimaryKey);
+                    if (string.IsNullOrEmpty(fileTextQuery))
                     {
                         continue;
                     }
@@ -426,7 +426,7 @@ namespace Welbeza.DataAccessLayer
                     SelectClause = " INSERT INTO @SSFILTEREDTABLE (SSOBJECTID) ";
                     //Select clause or Entity 
                     SelectClause += this.GetSelectClauseForObject(ObjectTypeNode);
-                    TargetObjectQuery.AppendFormat("{0} {1}", SelectClause, FileantQuery);
+                    TargetObjectQuery.AppendFormat("{0} {1}", SelectClause, fileTextQuery);
                     tSearchStringFULLTEXT = this.prepareSearchString(SearchString);
                     TargetObjectQuery.AppendFormat(" AND CONTAINS ((FILETEXT),N''{0}'')", tSearchStringFULLTEXT);
                 }

@@ -17,151 +17,151 @@ namespace Welbeza.DataAccessLayer
         private OMError CombineTEWithRE(HierarchyObject HierarchyObj, string ProcessedFilterTableVariableName, ref StringBuilder TEWithREWhereClause)
         {
             OMError error = null;
-            XmlNode node = null;
-            ulong num = 0L;
-            ulong num2 = 0L;
-            string str = null;
-            string str2 = null;
-            string str3 = null;
-            string str4 = null;
-            StringBuilder builder = null;
-            StringBuilder builder2 = null;
-            StringBuilder builder3 = null;
-            bool flag = false;
-            HierarchyObject obj2 = null;
-            string[] strArray = null;
+            XmlNode relationshipNode = null;
+            ulong containerTypeID = 0L;
+            ulong containsTypeID = 0L;
+            string containerType = null;
+            string containsType = null;
+            string assemblyIDColumn = null;
+            string relationshipKind = null;
+            StringBuilder tableVariableName = null;
+            StringBuilder intermediateTableName = null;
+            StringBuilder relatedIDColumn = null;
+            bool parentHasTableVariable = false;
+            HierarchyObject parentObject = null;
+            string[] parentColumns = null;
             try
             {
-                OMError error3 = ReadByRelationShipNameEx(HierarchyObj.m_RelationshipName, ref node);
-                if (null != error3)
+                OMError readError = ReadByRelationShipNameEx(HierarchyObj.m_RelationshipName, ref relationshipNode);
+                if (null != readError)
                 {
-                    error = new OMError(OMErrorCodes.QueryFailed, error3.ErrorMessage, error3.ObjectType, error3.ObjectTypeName, error3.ErrorType, error3.ExceptionObject, error3.ErrorXML);
+                    error = new OMError(OMErrorCodes.QueryFailed, readError.ErrorMessage, readError.ObjectType, readError.ObjectTypeName, readError.ErrorType, readError.ExceptionObject, readError.ErrorXML);
                     return error;
                 }
                 // The value is parsed and thrown away. A missing or non-numeric RELATIONSHIPTYPEID
                 // still makes this throw, which the catch turns into QueryFailed.
-                ulong.Parse(node.SelectSingleNode("RELATIONSHIPTYPEID").InnerText.ToString());
-                num = ulong.Parse(node.SelectSingleNode("CONTAINERTYPEID").InnerText.ToString());
-                num2 = ulong.Parse(node.SelectSingleNode("CONTAINSTYPEID").InnerText.ToString());
-                str = node.SelectSingleNode("CONTAINERTYPE").InnerText.ToString();
-                str2 = node.SelectSingleNode("CONTAINSTYPE").InnerText.ToString();
+                ulong.Parse(relationshipNode.SelectSingleNode("RELATIONSHIPTYPEID").InnerText.ToString());
+                containerTypeID = ulong.Parse(relationshipNode.SelectSingleNode("CONTAINERTYPEID").InnerText.ToString());
+                containsTypeID = ulong.Parse(relationshipNode.SelectSingleNode("CONTAINSTYPEID").InnerText.ToString());
+                containerType = relationshipNode.SelectSingleNode("CONTAINERTYPE").InnerText.ToString();
+                containsType = relationshipNode.SelectSingleNode("CONTAINSTYPE").InnerText.ToString();
                 // For same-kind relationships the side is chosen from the object type. If the type
-                // matches neither the container nor the contains type, str3 stays null.
-                // Entity-to-facet always reads CONTAINSID, and any other type pair leaves str4
-                // null, so the CompareTo below throws.
-                if (((str.ToUpper() == "ENTITY") && (str2.ToUpper() == "ENTITY")) || ((str.ToUpper() == "FACET") && (str2.ToUpper() == "FACET")))
+                // matches neither the container nor the contains type, assemblyIDColumn stays null.
+                // Entity-to-facet always reads CONTAINSID, and any other type pair leaves
+                // relationshipKind null, so the CompareTo below throws.
+                if (((containerType.ToUpper() == "ENTITY") && (containsType.ToUpper() == "ENTITY")) || ((containerType.ToUpper() == "FACET") && (containsType.ToUpper() == "FACET")))
                 {
-                    if (HierarchyObj.m_ObjectTypeID == num)
+                    if (HierarchyObj.m_ObjectTypeID == containerTypeID)
                     {
-                        str3 = "CONTAINERID";
+                        assemblyIDColumn = "CONTAINERID";
                     }
-                    else if (HierarchyObj.m_ObjectTypeID == num2)
+                    else if (HierarchyObj.m_ObjectTypeID == containsTypeID)
                     {
-                        str3 = "CONTAINSID";
+                        assemblyIDColumn = "CONTAINSID";
                     }
-                    str4 = (str.ToUpper() == "ENTITY") ? "RELATEDENTITY" : "FACETFACET";
+                    relationshipKind = (containerType.ToUpper() == "ENTITY") ? "RELATEDENTITY" : "FACETFACET";
                 }
-                else if ((str.ToUpper() == "ENTITY") && (str2.ToUpper() == "FACET"))
+                else if ((containerType.ToUpper() == "ENTITY") && (containsType.ToUpper() == "FACET"))
                 {
-                    str4 = "RELATEDFACET";
-                    str3 = "CONTAINSID";
+                    relationshipKind = "RELATEDFACET";
+                    assemblyIDColumn = "CONTAINSID";
                 }
-                TEWithREWhereClause = new StringBuilder(0x3e8);
-                builder = new StringBuilder(100);
-                builder2 = new StringBuilder(100);
-                builder3 = new StringBuilder(100);
-                // builder names the intermediate table, for example "REINTERMEDIATE" +
-                // relationship name + tag id. builder2 keeps that name for later joins, because
-                // builder is reused for the final table.
-                builder.Append((str4.CompareTo("RELATEDENTITY") == 0) ? "RE" : "RF");
-                builder.AppendFormat("INTERMEDIATE{0}{1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_TagID);
-                builder2.Append(builder.ToString());
-                builder3.AppendFormat("{0}{1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
+                TEWithREWhereClause = new StringBuilder(1000);
+                tableVariableName = new StringBuilder(100);
+                intermediateTableName = new StringBuilder(100);
+                relatedIDColumn = new StringBuilder(100);
+                // tableVariableName names the intermediate table, for example "REINTERMEDIATE" +
+                // relationship name + tag id. intermediateTableName keeps that name for later joins,
+                // because tableVariableName is reused for the final table.
+                tableVariableName.Append((relationshipKind.CompareTo("RELATEDENTITY") == 0) ? "RE" : "RF");
+                tableVariableName.AppendFormat("INTERMEDIATE{0}{1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_TagID);
+                intermediateTableName.Append(tableVariableName.ToString());
+                relatedIDColumn.AppendFormat("{0}{1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
                 // Only the first list entry whose tag id equals the parent id is used. A TEOBJECT
                 // parent means the input is @TEOBJECT with a single FILTEREDOBJID column. Any
                 // other parent supplies its own table variable and column list.
-                foreach (HierarchyObject obj3 in this.m_NSearchCommonObj.HierarchyObjectList)
+                foreach (HierarchyObject hierarchyObject in this.m_NSearchCommonObj.HierarchyObjectList)
                 {
-                    if (HierarchyObj.m_ParentID == obj3.m_TagID)
+                    if (HierarchyObj.m_ParentID == hierarchyObject.m_TagID)
                     {
-                        if (0 == obj3.m_EveryOneUserTableName.CompareTo("TEOBJECT"))
+                        if (0 == hierarchyObject.m_EveryOneUserTableName.CompareTo("TEOBJECT"))
                         {
                             break;
                         }
-                        flag = true;
-                        obj2 = obj3;
+                        parentHasTableVariable = true;
+                        parentObject = hierarchyObject;
                         break;
                     }
                 }
-                if (flag)
+                if (parentHasTableVariable)
                 {
-                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, {3}) ", new object[] { builder, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, obj2.m_ColumnList });
+                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, {3}) ", new object[] { tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList });
                     // Stripping "NUMERIC" turns the column definitions back into a plain column
                     // list for INSERT. The same Replace is used on every split column below.
-                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, {3}) ", new object[] { builder, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, obj2.m_ColumnList.Replace("NUMERIC", "") });
+                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, {3}) ", new object[] { tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList.Replace("NUMERIC", "") });
                 }
                 else
                 {
-                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, FILTEREDOBJID NUMERIC) ", builder, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
-                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, FILTEREDOBJID) ", builder, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
+                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, FILTEREDOBJID NUMERIC) ", tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
+                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, FILTEREDOBJID) ", tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
                 }
-                if ((0 == str4.CompareTo("RELATEDENTITY")) || (0 == str4.CompareTo("FACETFACET")))
+                if ((0 == relationshipKind.CompareTo("RELATEDENTITY")) || (0 == relationshipKind.CompareTo("FACETFACET")))
                 {
-                    if (flag)
+                    if (parentHasTableVariable)
                     {
-                        strArray = obj2.m_ColumnList.Split(new char[] { ',' });
-                        TEWithREWhereClause.AppendFormat("SELECT ASSEMBLY_{0}_ALIAS.{1} ", HierarchyObj.m_RelationshipName, str3);
-                        foreach (string str5 in strArray)
+                        parentColumns = parentObject.m_ColumnList.Split(new char[] { ',' });
+                        TEWithREWhereClause.AppendFormat("SELECT ASSEMBLY_{0}_ALIAS.{1} ", HierarchyObj.m_RelationshipName, assemblyIDColumn);
+                        foreach (string column in parentColumns)
                         {
-                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", obj2.m_EveryOneUserTableName, str5.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
+                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
                         }
-                        TEWithREWhereClause.AppendFormat("FROM GARLANO_ASSEMBLY ASSEMBLY_{0}_ALIAS ", HierarchyObj.m_RelationshipName, str3);
-                        TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", obj2.m_EveryOneUserTableName);
-                        TEWithREWhereClause.AppendFormat("ON {0}_ALIAS.{1} = ", obj2.m_EveryOneUserTableName, obj2.m_PrimaryKeyforTableVariable);
+                        TEWithREWhereClause.AppendFormat("FROM GARLANO_ASSEMBLY ASSEMBLY_{0}_ALIAS ", HierarchyObj.m_RelationshipName, assemblyIDColumn);
+                        TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", parentObject.m_EveryOneUserTableName);
+                        TEWithREWhereClause.AppendFormat("ON {0}_ALIAS.{1} = ", parentObject.m_EveryOneUserTableName, parentObject.m_PrimaryKeyforTableVariable);
                         // The join uses the opposite end of the assembly row from the selected
                         // column. The parent's ids are matched on one side and the related ids are
                         // returned from the other.
-                        TEWithREWhereClause.AppendFormat("ASSEMBLY_{0}_ALIAS.{1} ", HierarchyObj.m_RelationshipName, (0 == str3.CompareTo("CONTAINERID")) ? "CONTAINSID" : "CONTAINERID");
+                        TEWithREWhereClause.AppendFormat("ASSEMBLY_{0}_ALIAS.{1} ", HierarchyObj.m_RelationshipName, (0 == assemblyIDColumn.CompareTo("CONTAINERID")) ? "CONTAINSID" : "CONTAINERID");
                         TEWithREWhereClause.AppendFormat("AND ASSEMBLY_{0}_ALIAS.RELATIONSHIPTYPEID = {1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_RelationshipTypeID);
                     }
                     else
                     {
-                        TEWithREWhereClause.AppendFormat("SELECT ASSEMBLY_{0}_ALIAS.{1}, TEOBJECT_{0}_ALIAS.FILTEREDOBJID FROM GARLANO_ASSEMBLY ASSEMBLY_{0}_ALIAS ", HierarchyObj.m_RelationshipName, str3);
+                        TEWithREWhereClause.AppendFormat("SELECT ASSEMBLY_{0}_ALIAS.{1}, TEOBJECT_{0}_ALIAS.FILTEREDOBJID FROM GARLANO_ASSEMBLY ASSEMBLY_{0}_ALIAS ", HierarchyObj.m_RelationshipName, assemblyIDColumn);
                         TEWithREWhereClause.AppendFormat("INNER JOIN @TEOBJECT TEOBJECT_{0}_ALIAS ", HierarchyObj.m_RelationshipName);
                         TEWithREWhereClause.AppendFormat("ON TEOBJECT_{0}_ALIAS.FILTEREDOBJID = ", HierarchyObj.m_RelationshipName);
-                        TEWithREWhereClause.AppendFormat("ASSEMBLY_{0}_ALIAS.{1} ", HierarchyObj.m_RelationshipName, (0 == str3.CompareTo("CONTAINSID")) ? "CONTAINERID" : "CONTAINSID");
+                        TEWithREWhereClause.AppendFormat("ASSEMBLY_{0}_ALIAS.{1} ", HierarchyObj.m_RelationshipName, (0 == assemblyIDColumn.CompareTo("CONTAINSID")) ? "CONTAINERID" : "CONTAINSID");
                         TEWithREWhereClause.AppendFormat("AND ASSEMBLY_{0}_ALIAS.RELATIONSHIPTYPEID = {1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_RelationshipTypeID);
                     }
                 }
-                else if (flag)
+                else if (parentHasTableVariable)
                 {
-                    if (0 == obj2.m_ObjectType.ToUpper().CompareTo("ENTITY"))
+                    if (0 == parentObject.m_ObjectType.ToUpper().CompareTo("ENTITY"))
                     {
-                        strArray = obj2.m_ColumnList.Split(new char[] { ',' });
+                        parentColumns = parentObject.m_ColumnList.Split(new char[] { ',' });
                         TEWithREWhereClause.AppendFormat("SELECT ASSOENTFCT_{0}_ALIAS.FACETID ", HierarchyObj.m_RelationshipName);
-                        foreach (string str6 in strArray)
+                        foreach (string column in parentColumns)
                         {
-                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", obj2.m_EveryOneUserTableName, str6.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
+                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
                         }
                         TEWithREWhereClause.AppendFormat("FROM GARLANO_ASSOENTITYFACET ASSOENTFCT_{0}_ALIAS ", HierarchyObj.m_RelationshipName);
-                        TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", obj2.m_EveryOneUserTableName);
-                        TEWithREWhereClause.AppendFormat("ON {0}_ALIAS.{1} =  ", obj2.m_EveryOneUserTableName, obj2.m_PrimaryKeyforTableVariable);
+                        TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", parentObject.m_EveryOneUserTableName);
+                        TEWithREWhereClause.AppendFormat("ON {0}_ALIAS.{1} =  ", parentObject.m_EveryOneUserTableName, parentObject.m_PrimaryKeyforTableVariable);
                         TEWithREWhereClause.AppendFormat("ASSOENTFCT_{0}_ALIAS.ENTITYID ", HierarchyObj.m_RelationshipName);
                         // Rows whose RELATIONSHIPTYPEID is NULL also match, so association rows
                         // with no type are kept.
                         TEWithREWhereClause.AppendFormat("AND (ASSOENTFCT_{0}_ALIAS.RELATIONSHIPTYPEID = {1} OR ASSOENTFCT_{0}_ALIAS.RELATIONSHIPTYPEID IS NULL)", HierarchyObj.m_RelationshipName, HierarchyObj.m_RelationshipTypeID);
                     }
-                    else if (0 == obj2.m_ObjectType.ToUpper().CompareTo("FACET"))
+                    else if (0 == parentObject.m_ObjectType.ToUpper().CompareTo("FACET"))
                     {
-                        strArray = obj2.m_ColumnList.Split(new char[] { ',' });
+                        parentColumns = parentObject.m_ColumnList.Split(new char[] { ',' });
                         TEWithREWhereClause.AppendFormat("SELECT ASSOENTFCT_{0}_ALIAS.ENTITYID ", HierarchyObj.m_RelationshipName);
-                        foreach (string str7 in strArray)
+                        foreach (string column in parentColumns)
                         {
-                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", obj2.m_EveryOneUserTableName, str7.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
+                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
                         }
                         TEWithREWhereClause.AppendFormat("FROM GARLANO_ASSOENTITYFACET ASSOENTFCT_{0}_ALIAS ", HierarchyObj.m_RelationshipName);
-                        TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", obj2.m_EveryOneUserTableName);
-                        TEWithREWhereClause.AppendFormat("ON {0}_ALIAS.{1} =  ", obj2.m_EveryOneUserTableName, obj2.m_PrimaryKeyforTableVariable);
+                        TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", parentObject.m_EveryOneUserTableName);
+                        TEWithREWhereClause.AppendFormat("ON {0}_ALIAS.{1} =  ", parentObject.m_EveryOneUserTableName, parentObject.m_PrimaryKeyforTableVariable);
                         TEWithREWhereClause.AppendFormat("ASSOENTFCT_{0}_ALIAS.FACETID ", HierarchyObj.m_RelationshipName);
                         TEWithREWhereClause.AppendFormat("AND (ASSOENTFCT_{0}_ALIAS.RELATIONSHIPTYPEID = {1} OR ASSOENTFCT_{0}_ALIAS.RELATIONSHIPTYPEID IS NULL)", HierarchyObj.m_RelationshipName, HierarchyObj.m_RelationshipTypeID);
                     }
@@ -174,29 +174,29 @@ namespace Welbeza.DataAccessLayer
                     TEWithREWhereClause.AppendFormat("ASSOENTFCT_{0}_ALIAS.ENTITYID ", HierarchyObj.m_RelationshipName);
                     TEWithREWhereClause.AppendFormat("AND (ASSOENTFCT_{0}_ALIAS.RELATIONSHIPTYPEID = {1} OR ASSOENTFCT_{0}_ALIAS.RELATIONSHIPTYPEID IS NULL)", HierarchyObj.m_RelationshipName, HierarchyObj.m_RelationshipTypeID);
                 }
-                builder.Remove(0, builder.Length);
-                builder.Append((str4.CompareTo("RELATEDENTITY") == 0) ? "RE" : "RF");
-                // builder is reset and reused for the final table variable. That name is keyed by
-                // m_ActualTagID, not by the m_TagID used for the intermediate table.
-                builder.AppendFormat("{0}{1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_ActualTagID);
-                if (flag)
+                tableVariableName.Remove(0, tableVariableName.Length);
+                tableVariableName.Append((relationshipKind.CompareTo("RELATEDENTITY") == 0) ? "RE" : "RF");
+                // tableVariableName is reset and reused for the final table variable. That name is
+                // keyed by m_ActualTagID, not by the m_TagID used for the intermediate table.
+                tableVariableName.AppendFormat("{0}{1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_ActualTagID);
+                if (parentHasTableVariable)
                 {
-                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, {3}) ", new object[] { builder, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, obj2.m_ColumnList });
-                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, {3}) ", new object[] { builder, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, obj2.m_ColumnList.Replace("NUMERIC", "") });
+                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, {3}) ", new object[] { tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList });
+                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, {3}) ", new object[] { tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList.Replace("NUMERIC", "") });
                     StringBuilder outerSelect = new StringBuilder();
                     StringBuilder innerSelect = new StringBuilder();
                     StringBuilder countFromClause = new StringBuilder(200);
-                    outerSelect.AppendFormat("SELECT {0} ", builder3);
-                    innerSelect.AppendFormat("SELECT {0}_ALIAS.{1} ", builder2, builder3);
-                    foreach (string str8 in strArray)
+                    outerSelect.AppendFormat("SELECT {0} ", relatedIDColumn);
+                    innerSelect.AppendFormat("SELECT {0}_ALIAS.{1} ", intermediateTableName, relatedIDColumn);
+                    foreach (string parentColumn in parentColumns)
                     {
-                        string columnName = str8.Replace("NUMERIC", "").TrimStart(new char[] { ' ' });
+                        string columnName = parentColumn.Replace("NUMERIC", "").TrimStart(new char[] { ' ' });
                         outerSelect.AppendFormat(", {0} ", columnName);
-                        innerSelect.AppendFormat(", {0}_ALIAS.{1} ", builder2, columnName);
+                        innerSelect.AppendFormat(", {0}_ALIAS.{1} ", intermediateTableName, columnName);
                     }
                     // Without explicit sort fields, the last parent column is the default
                     // row_number order and the join key to the base table.
-                    string lastColumnName = strArray[strArray.Length - 1].Replace("NUMERIC", "").TrimStart(new char[] { ' ' });
+                    string lastColumnName = parentColumns[parentColumns.Length - 1].Replace("NUMERIC", "").TrimStart(new char[] { ' ' });
                     outerSelect.Append(" from ( ");
                     string sortColumns = null;
                     string outerOrderBy = null;
@@ -208,7 +208,7 @@ namespace Welbeza.DataAccessLayer
                     {
                         if (HierarchyObj.SortSpecificationList.Count == 0)
                         {
-                            innerSelect.AppendFormat(", row_number() over (order by {0}_ALIAS.{1} asc) as rownumber ", builder2, lastColumnName);
+                            innerSelect.AppendFormat(", row_number() over (order by {0}_ALIAS.{1} asc) as rownumber ", intermediateTableName, lastColumnName);
                         }
                         else
                         {
@@ -218,14 +218,14 @@ namespace Welbeza.DataAccessLayer
                             innerSelect.Append(sortColumns);
                         }
                     }
-                    innerSelect.AppendFormat(" FROM @{0} {0}_ALIAS ", builder2);
+                    innerSelect.AppendFormat(" FROM @{0} {0}_ALIAS ", intermediateTableName);
                     // The count FROM text mirrors the inner query's joins but has no row_number or
                     // base-table join. It lets a separate count query reuse the same filtering.
-                    countFromClause.AppendFormat(" FROM @{0} {0}_ALIAS ", builder2);
+                    countFromClause.AppendFormat(" FROM @{0} {0}_ALIAS ", intermediateTableName);
                     innerSelect.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", ProcessedFilterTableVariableName);
-                    innerSelect.AppendFormat("ON {0}_ALIAS.FILTEREDOBJID = {1}_ALIAS.{2} ", ProcessedFilterTableVariableName, builder2, builder3);
+                    innerSelect.AppendFormat("ON {0}_ALIAS.FILTEREDOBJID = {1}_ALIAS.{2} ", ProcessedFilterTableVariableName, intermediateTableName, relatedIDColumn);
                     countFromClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", ProcessedFilterTableVariableName);
-                    countFromClause.AppendFormat("ON {0}_ALIAS.FILTEREDOBJID = {1}_ALIAS.{2} ", ProcessedFilterTableVariableName, builder2, builder3);
+                    countFromClause.AppendFormat("ON {0}_ALIAS.FILTEREDOBJID = {1}_ALIAS.{2} ", ProcessedFilterTableVariableName, intermediateTableName, relatedIDColumn);
                     if (HierarchyObj.m_DoPaging)
                     {
                         int startRecord;
@@ -265,13 +265,13 @@ namespace Welbeza.DataAccessLayer
                 }
                 else
                 {
-                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, FILTEREDOBJID NUMERIC) ", builder, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
-                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, FILTEREDOBJID) ", builder, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
+                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, FILTEREDOBJID NUMERIC) ", tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
+                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, FILTEREDOBJID) ", tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel);
                     // With no column list to carry, the final table keeps only the related id and
                     // FILTEREDOBJID.
-                    TEWithREWhereClause.AppendFormat("SELECT {0}_ALIAS.{1},{0}_ALIAS.FILTEREDOBJID FROM @{0} {0}_ALIAS ", builder2, builder3);
+                    TEWithREWhereClause.AppendFormat("SELECT {0}_ALIAS.{1},{0}_ALIAS.FILTEREDOBJID FROM @{0} {0}_ALIAS ", intermediateTableName, relatedIDColumn);
                     TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", ProcessedFilterTableVariableName);
-                    TEWithREWhereClause.AppendFormat("ON {0}_ALIAS.FILTEREDOBJID = {1}_ALIAS.{2} ", ProcessedFilterTableVariableName, builder2, builder3);
+                    TEWithREWhereClause.AppendFormat("ON {0}_ALIAS.FILTEREDOBJID = {1}_ALIAS.{2} ", ProcessedFilterTableVariableName, intermediateTableName, relatedIDColumn);
                 }
             }
             catch (Exception exceptionObject)
@@ -285,26 +285,26 @@ namespace Welbeza.DataAccessLayer
         private OMError CombineTableVariable(string Operator, string Operand1, string Operand2, List<TableVariableCollection> TableVariableCollectionListObj, ref StringBuilder WhereClause, ref string TableVariableName)
         {
             OMError error = null;
-            OMError error2;
-            TableVariableCollection tableVariableCollectionObj = null;
-            TableVariableCollection collection2 = null;
-            TableVariableCollection collection3 = null;
-            StringBuilder builder = null;
+            OMError stepError;
+            TableVariableCollection firstOperand = null;
+            TableVariableCollection secondOperand = null;
+            TableVariableCollection combinedTableVariable = null;
+            StringBuilder combinedQuery = null;
             long uniqueId = 0L;
             try
             {
-                error2 = this.GetTableVariableFromCollection(Operand1, TableVariableCollectionListObj, ref tableVariableCollectionObj);
-                if (null == error2)
+                stepError = this.GetTableVariableFromCollection(Operand1, TableVariableCollectionListObj, ref firstOperand);
+                if (null == stepError)
                 {
-                    error2 = this.GetTableVariableFromCollection(Operand2, TableVariableCollectionListObj, ref collection2);
-                    if (null == error2)
+                    stepError = this.GetTableVariableFromCollection(Operand2, TableVariableCollectionListObj, ref secondOperand);
+                    if (null == stepError)
                     {
                         //@FILTER_UNION_7 TABLE (FILTEREDOBJID NUMERIC)
-                        error2 = this.GetUniqueId(ref uniqueId);
-                        if (null == error2)
+                        stepError = this.GetUniqueId(ref uniqueId);
+                        if (null == stepError)
                         {
-                            collection3 = new TableVariableCollection();
-                            builder = new StringBuilder();
+                            combinedTableVariable = new TableVariableCollection();
+                            combinedQuery = new StringBuilder();
                             TableVariableName = "@FILTER_";
                             // Only exact "AND" or "and" give INNERJOIN. Any other operator text,
                             // including "And", gives UNION in the name.
@@ -313,26 +313,26 @@ namespace Welbeza.DataAccessLayer
                             // An operand's query is emitted once only. Its flag records that its
                             // DECLARE is already in WhereClause, because a second DECLARE of the
                             // same variable would fail in SQL Server.
-                            if (!tableVariableCollectionObj.m_IsTableVariableInWhereClause)
+                            if (!firstOperand.m_IsTableVariableInWhereClause)
                             {
-                                WhereClause.Append(tableVariableCollectionObj.m_Query);
+                                WhereClause.Append(firstOperand.m_Query);
                                 WhereClause.Append(" ");
                             }
-                            if (!collection2.m_IsTableVariableInWhereClause)
+                            if (!secondOperand.m_IsTableVariableInWhereClause)
                             {
-                                WhereClause.Append(collection2.m_Query);
+                                WhereClause.Append(secondOperand.m_Query);
                                 WhereClause.Append(" ");
                             }
-                            error2 = this.SetTableVariableFlagInCollection(tableVariableCollectionObj.m_TableVariableName, TableVariableCollectionListObj, true);
-                            if (null == error2)
+                            stepError = this.SetTableVariableFlagInCollection(firstOperand.m_TableVariableName, TableVariableCollectionListObj, true);
+                            if (null == stepError)
                             {
-                                error2 = this.SetTableVariableFlagInCollection(collection2.m_TableVariableName, TableVariableCollectionListObj, true);
-                                if (null == error2)
+                                stepError = this.SetTableVariableFlagInCollection(secondOperand.m_TableVariableName, TableVariableCollectionListObj, true);
+                                if (null == stepError)
                                 {
                                     //setting flag as true because the table variable added to the where clause
                                     //if the operator is "and" then do inner join if it is not then do union
-                                    builder.AppendFormat("DECLARE {0} TABLE (FILTEREDOBJID NUMERIC) ", TableVariableName);
-                                    builder.AppendFormat("INSERT INTO {0} (FILTEREDOBJID) ", TableVariableName);
+                                    combinedQuery.AppendFormat("DECLARE {0} TABLE (FILTEREDOBJID NUMERIC) ", TableVariableName);
+                                    combinedQuery.AppendFormat("INSERT INTO {0} (FILTEREDOBJID) ", TableVariableName);
                                     // Matching is case-sensitive here, as in the name above. An
                                     // operator such as "Or" falls to default, which leaves the
                                     // INSERT with no SELECT.
@@ -341,53 +341,53 @@ namespace Welbeza.DataAccessLayer
                                         case "AND":
                                         case "and":
                                             {
-                                                string str = tableVariableCollectionObj.m_TableVariableName.Replace("@", "") + "_ALIAS";
-                                                string str2 = collection2.m_TableVariableName.Replace("@", "") + "_ALIAS";
+                                                string firstOperandAlias = firstOperand.m_TableVariableName.Replace("@", "") + "_ALIAS";
+                                                string secondOperandAlias = secondOperand.m_TableVariableName.Replace("@", "") + "_ALIAS";
                                                 // The AND join goes through each operand's own
                                                 // primary key column, which need not be
                                                 // FILTEREDOBJID for the base filters.
-                                                builder.AppendFormat("SELECT {1}.FILTEREDOBJID FROM {0} {1} ", tableVariableCollectionObj.m_TableVariableName, str);
-                                                builder.AppendFormat("INNER JOIN {0} {1} ON {1}.{2} = {3}.{4}", new object[] { collection2.m_TableVariableName, str2, collection2.m_TableVariablePrimaryKey, str, tableVariableCollectionObj.m_TableVariablePrimaryKey });
+                                                combinedQuery.AppendFormat("SELECT {1}.FILTEREDOBJID FROM {0} {1} ", firstOperand.m_TableVariableName, firstOperandAlias);
+                                                combinedQuery.AppendFormat("INNER JOIN {0} {1} ON {1}.{2} = {3}.{4}", new object[] { secondOperand.m_TableVariableName, secondOperandAlias, secondOperand.m_TableVariablePrimaryKey, firstOperandAlias, firstOperand.m_TableVariablePrimaryKey });
                                                 break;
                                             }
                                         case "OR":
                                         case "or":
                                             // UNION removes duplicate ids, so an object matching
                                             // both operands is inserted once.
-                                            builder.AppendFormat("SELECT FILTEREDOBJID FROM {0} UNION ", tableVariableCollectionObj.m_TableVariableName);
-                                            builder.AppendFormat("SELECT FILTEREDOBJID FROM {0} ", collection2.m_TableVariableName);
+                                            combinedQuery.AppendFormat("SELECT FILTEREDOBJID FROM {0} UNION ", firstOperand.m_TableVariableName);
+                                            combinedQuery.AppendFormat("SELECT FILTEREDOBJID FROM {0} ", secondOperand.m_TableVariableName);
                                             break;
                                         default:
                                             break;
                                     }
                                     // The ids are concatenated, or summed if numeric. This follows
                                     // the type of m_FilterID, which is declared elsewhere.
-                                    collection3.m_FilterID = tableVariableCollectionObj.m_FilterID + collection2.m_FilterID;
+                                    combinedTableVariable.m_FilterID = firstOperand.m_FilterID + secondOperand.m_FilterID;
                                     // Construct a New Table Variable.
-                                    collection3.m_TableVariableName = TableVariableName;
-                                    collection3.m_Query = builder.ToString();
-                                    collection3.m_TableVariablePrimaryKey = "FILTEREDOBJID";
+                                    combinedTableVariable.m_TableVariableName = TableVariableName;
+                                    combinedTableVariable.m_Query = combinedQuery.ToString();
+                                    combinedTableVariable.m_TableVariablePrimaryKey = "FILTEREDOBJID";
                                     // The merged query is appended to WhereClause just below, so
                                     // it is marked as emitted straight away. A later combine will
                                     // not write it again.
-                                    collection3.m_IsTableVariableInWhereClause = true;
-                                    TableVariableCollectionListObj.Add(collection3);
+                                    combinedTableVariable.m_IsTableVariableInWhereClause = true;
+                                    TableVariableCollectionListObj.Add(combinedTableVariable);
                                     // Replace the tableVariables with this TableVariable
                                     // Where Clause
 
-                                    WhereClause.Append(collection3.m_Query);
+                                    WhereClause.Append(combinedTableVariable.m_Query);
                                     WhereClause.Append(" ");
                                     // The operands are removed only after the merged entry is
                                     // added. A name lookup therefore finds the new variable in
                                     // place of the old ones.
-                                    error2 = this.RemoveTableVariableFromCollection(tableVariableCollectionObj.m_TableVariableName, TableVariableCollectionListObj);
-                                    if (null == error2)
+                                    stepError = this.RemoveTableVariableFromCollection(firstOperand.m_TableVariableName, TableVariableCollectionListObj);
+                                    if (null == stepError)
                                     {
-                                        error2 = this.RemoveTableVariableFromCollection(collection2.m_TableVariableName, TableVariableCollectionListObj);
-                                        if (null == error2)
+                                        stepError = this.RemoveTableVariableFromCollection(secondOperand.m_TableVariableName, TableVariableCollectionListObj);
+                                        if (null == stepError)
                                         {
-                                            collection3 = null;
-                                            builder = null;
+                                            combinedTableVariable = null;
+                                            combinedQuery = null;
                                             return null;
                                         }
                                     }
@@ -404,7 +404,7 @@ namespace Welbeza.DataAccessLayer
             }
             // On success the method returns early, so this line is reached only when a helper
             // reported an error. That error is passed back unchanged.
-            return error2;
+            return stepError;
 
         }
 
@@ -442,13 +442,13 @@ namespace Welbeza.DataAccessLayer
         private OMError ParseFilterCombination(string FilterCombination, ref string ParsedFilterCombinationString)
         {
             OMError error = null;
-            string str = null;
-            bool flag = false;
-            int num = 0;
+            string unmodifiedCombination = null;
+            bool closingBracketFound = false;
+            int scanIndex = 0;
             char ch = ' ';
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
+            int openingBracketIndex = 0;
+            int closingBracketIndex = 0;
+            int removedCount = 0;
             try
             {
                 // Spaces are put around the operators so they split cleanly later. "and" and "or"
@@ -458,32 +458,32 @@ namespace Welbeza.DataAccessLayer
                 FilterCombination = FilterCombination.Replace("OR", " OR ");
                 FilterCombination = FilterCombination.Replace("and", " and ");
                 FilterCombination = FilterCombination.Replace("or", " or ");
-                str = FilterCombination;
-                for (int i = 0; i < str.Length; i++)
+                unmodifiedCombination = FilterCombination;
+                for (int i = 0; i < unmodifiedCombination.Length; i++)
                 {
-                    ch = str[i];
+                    ch = unmodifiedCombination[i];
                     // A digit at index 0 is skipped because it has no preceding character to test
                     // for "(".
                     if (((ch >= '0') && (ch <= '9')) && (i != 0))
                     {
-                        num2 = i - 1;
-                        if ('(' == str[num2])
+                        openingBracketIndex = i - 1;
+                        if ('(' == unmodifiedCombination[openingBracketIndex])
                         {
                             // This scans forward over the digits after the first one. Only a run
                             // of digits closed directly by ")" counts as "(N)". A "(" or space
                             // stops the search without a match, and any other character is skipped
                             // over.
-                            for (num = i + 1; num < str.Length; num++)
+                            for (scanIndex = i + 1; scanIndex < unmodifiedCombination.Length; scanIndex++)
                             {
-                                ch = str[num];
+                                ch = unmodifiedCombination[scanIndex];
                                 if ((ch >= '0') && (ch <= '9'))
                                 {
                                     continue;
                                 }
                                 if (')' == ch)
                                 {
-                                    num3 = num;
-                                    flag = true;
+                                    closingBracketIndex = scanIndex;
+                                    closingBracketFound = true;
                                     break;
                                 }
                                 if (('(' == ch) || (' ' == ch))
@@ -491,17 +491,17 @@ namespace Welbeza.DataAccessLayer
                                     break;
                                 }
                             }
-                            if (flag)
+                            if (closingBracketFound)
                             {
-                                // Each removal shifts later characters left by one, so num4 counts
-                                // the characters already removed and is subtracted from positions
-                                // found in the unmodified copy str. For example, "(1)AND(2)" drops
-                                // "(" at 0 and ")" at 2, then "(" at 5-2=3 and ")" at 7-3=4.
-                                FilterCombination = FilterCombination.Remove(num2 - num4, 1);
-                                num4++;
-                                FilterCombination = FilterCombination.Remove(num3 - num4, 1);
-                                num4++;
-                                flag = false;
+                                // Each removal shifts later characters left by one, so removedCount
+                                // counts the characters already removed and is subtracted from
+                                // positions found in unmodifiedCombination. For example, "(1)AND(2)"
+                                // drops "(" at 0 and ")" at 2, then "(" at 5-2=3 and ")" at 7-3=4.
+                                FilterCombination = FilterCombination.Remove(openingBracketIndex - removedCount, 1);
+                                removedCount++;
+                                FilterCombination = FilterCombination.Remove(closingBracketIndex - removedCount, 1);
+                                removedCount++;
+                                closingBracketFound = false;
                             }
                         }
                     }
