@@ -26,12 +26,10 @@ namespace Welbeza.DataAccessLayer
             string strFieldType = null;
             XmlNode objPrimaryKeyNode = default(XmlNode);
             bool boolIsPrimaryKeyField = false;
-            XmlNode objIsEntityProperty = default(XmlNode);
             OMError objOMError = null;
             OMError objOMException = null;
             string strOperator = null;
             string strStringFieldVal=null;
-            string strBoolFieldVal=null;
             string strExpressionType=null;
             long ulBigIntFieldVal=0;
             long ulIntFieldVal = 0;
@@ -736,7 +734,6 @@ namespace Welbeza.DataAccessLayer
         /// <exception cref="">Raises an exception if errors during execution.</exception>	
         private ArrayList GetFilterIDList(string InputString)
         {
-            int intActAdd = 0;
             ArrayList AFilterTags = null;
             string strFilterID = null;
 
@@ -747,14 +744,12 @@ namespace Welbeza.DataAccessLayer
                 if (InputString[i] >= '0' && InputString[i] <= '9')
                 {
                     strFilterID += InputString[i].ToString();
-                    intActAdd++;
                 }
                 else
                 {
                     if (strFilterID != "")
                     {
                         AFilterTags.Add(Convert.ToInt32(strFilterID));
-                        intActAdd = 0;
                     }
                     strFilterID = "";
                 }

@@ -15,7 +15,7 @@ namespace Welbeza.DataAccessLayer
         /// <summary>
         /// Unique id
         /// </summary>
-        private long int_UniqueIDCount = Convert.ToInt64(1000);
+        private long int_UniqueIDCount = 1000;
 
         /// <summary>
         /// DataType Size mapping XML

@@ -17,9 +17,7 @@ namespace Welbeza.DataAccessLayer
         {
             XmlNode     TypeDetailsNode                     = null;
             XmlNode     TypeDetailsNode2                    = null;
-            XmlNode     TypeDetailsNode3                    = null;
 
-            OMError     ReadTypeDetailsErrorObj                = null;
             OMError     ErrorObj                            = null;
 
             StringBuilder StrBuildObj                       = null;

@@ -233,7 +233,6 @@ namespace Welbeza.DataAccessLayer
             OMError opToReturn = null;
             OMError opError = null;
             string FilterClause = null;
-            StringBuilder SB_FillTEStructure = null;
             StringBuilder SB_SelectRIRFQuery = null;
             int Privilegelevel = -1;
             string ParameterizedQuery = null;

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>J9 to J19: the jobs that run on the database, against the SQL Server stand-in.</summary>
+    /// <summary>The jobs that run on the database, against the SQL Server stand-in.</summary>
     [Collection("StandIn")]
     public class DatabaseJobTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>J20: object managers carry the data manager and the tenant, user and language.</summary>
+    /// <summary>Object managers carry the data manager and the tenant, user and language.</summary>
     public class ObjectManagerTests
     {
         private class ItemManager : ObjectManagerBase

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>J6 to J8: SQL Server facts, CREATE TABLE text and the ODS procedures.</summary>
+    /// <summary>SQL Server facts, CREATE TABLE text and the ODS procedures.</summary>
     public class SchemaTextTests
     {
         private const string ODSInfo = "<ODSINFOXML><MOMDATABASENAME>MOM</MOMDATABASENAME><ODSDATABASENAME>ODS</ODSDATABASENAME>"

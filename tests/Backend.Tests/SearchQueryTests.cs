@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>J1 to J5: the search SQL, filters, dates and quick searches SQLQueryProcessor writes.</summary>
+    /// <summary>The search SQL, filters, dates and quick searches SQLQueryProcessor writes.</summary>
     [Collection("StandIn")]
     public class SearchQueryTests
     {
