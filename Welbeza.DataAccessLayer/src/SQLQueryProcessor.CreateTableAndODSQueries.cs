@@ -1,5 +1,5 @@
 /************************************************************************/
-/* File Name: SQLQueryProcessor.cs                                          
+/* File Name: SQLQueryProcessor.CreateTableAndODSQueries.cs                                          
 /* Date of Creation: March 08 2006                                      
 /* Version: 1                                                         
 /* Description: Implementdescription File for SQLQueryProcessor class

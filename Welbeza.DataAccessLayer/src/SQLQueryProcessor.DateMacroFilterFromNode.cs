@@ -848,7 +848,7 @@ namespace Welbeza.DataAccessLayer
                                                         <MINUTE>0</MINUTE>
                                                         <SECOND>0</SECOND>
                                                     </VALUE>
-                                                  </FIELDVALUE>", new object[] { FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year });
+                                                  </FIELDVALUE>", FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year);
 
                         NavigationPath = null;
                         NavigationPath = InputFilter.SelectSingleNode("NAVIGATIONPATH");
@@ -875,7 +875,7 @@ namespace Welbeza.DataAccessLayer
                                                             <MINUTE>59</MINUTE>
                                                             <SECOND>59</SECOND>
                                                         </VALUE>
-                                                      </FIELDVALUE>", new object[] { FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year });
+                                                      </FIELDVALUE>", FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year);
 
                         NavigationPath = null;
                         NavigationPath = InputFilter.SelectSingleNode("NAVIGATIONPATH");
@@ -905,7 +905,7 @@ namespace Welbeza.DataAccessLayer
                                                             <MINUTE>59</MINUTE>
                                                             <SECOND>59</SECOND>
                                                         </VALUE>
-                                                      </FIELDVALUE>", new object[] { FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year });
+                                                      </FIELDVALUE>", FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year);
 
                         NavigationPath = null;
                         NavigationPath = InputFilter.SelectSingleNode("NAVIGATIONPATH");
@@ -933,7 +933,7 @@ namespace Welbeza.DataAccessLayer
                                                             <MINUTE>00</MINUTE>
                                                             <SECOND>00</SECOND>
                                                         </VALUE>
-                                                      </FIELDVALUE>", new object[] { FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year });
+                                                      </FIELDVALUE>", FieldName, Operator, FieldDate.Day, FieldDate.Month, FieldDate.Year);
 
                         NavigationPath = null;
                         NavigationPath = InputFilter.SelectSingleNode("NAVIGATIONPATH");

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 #region Disclaimer/Info
 ///////////////////////////////////////////////////////////////////////////////////////////////////
-// Working File    :   SQLQueryProcessor.cs
+// Working File    :   SQLQueryProcessor.RelatedEntityInsertQueries.cs
 // Description     :   Encapsulates the Query Processor class that has SQL specific Query related       
 //                     Processing
 ///////////////////////////////////////////////////////////////////////////////////////////////////

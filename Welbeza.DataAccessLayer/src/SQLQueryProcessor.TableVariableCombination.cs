@@ -95,10 +95,10 @@ namespace Welbeza.DataAccessLayer
                 }
                 if (parentHasTableVariable)
                 {
-                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, {3}) ", new object[] { tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList });
+                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, {3}) ", tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList);
                     // Stripping "NUMERIC" turns the column definitions back into a plain column
                     // list for INSERT. The same Replace is used on every split column below.
-                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, {3}) ", new object[] { tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList.Replace("NUMERIC", "") });
+                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, {3}) ", tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList.Replace("NUMERIC", ""));
                 }
                 else
                 {
@@ -109,11 +109,11 @@ namespace Welbeza.DataAccessLayer
                 {
                     if (parentHasTableVariable)
                     {
-                        parentColumns = parentObject.m_ColumnList.Split(new char[] { ',' });
+                        parentColumns = parentObject.m_ColumnList.Split(',');
                         TEWithREWhereClause.AppendFormat("SELECT ASSEMBLY_{0}_ALIAS.{1} ", HierarchyObj.m_RelationshipName, assemblyIDColumn);
                         foreach (string column in parentColumns)
                         {
-                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
+                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(' '));
                         }
                         TEWithREWhereClause.AppendFormat("FROM GARLANO_ASSEMBLY ASSEMBLY_{0}_ALIAS ", HierarchyObj.m_RelationshipName, assemblyIDColumn);
                         TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", parentObject.m_EveryOneUserTableName);
@@ -137,11 +137,11 @@ namespace Welbeza.DataAccessLayer
                 {
                     if (0 == parentObject.m_ObjectType.ToUpper().CompareTo("ENTITY"))
                     {
-                        parentColumns = parentObject.m_ColumnList.Split(new char[] { ',' });
+                        parentColumns = parentObject.m_ColumnList.Split(',');
                         TEWithREWhereClause.AppendFormat("SELECT ASSOENTFCT_{0}_ALIAS.FACETID ", HierarchyObj.m_RelationshipName);
                         foreach (string column in parentColumns)
                         {
-                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
+                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(' '));
                         }
                         TEWithREWhereClause.AppendFormat("FROM GARLANO_ASSOENTITYFACET ASSOENTFCT_{0}_ALIAS ", HierarchyObj.m_RelationshipName);
                         TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", parentObject.m_EveryOneUserTableName);
@@ -153,11 +153,11 @@ namespace Welbeza.DataAccessLayer
                     }
                     else if (0 == parentObject.m_ObjectType.ToUpper().CompareTo("FACET"))
                     {
-                        parentColumns = parentObject.m_ColumnList.Split(new char[] { ',' });
+                        parentColumns = parentObject.m_ColumnList.Split(',');
                         TEWithREWhereClause.AppendFormat("SELECT ASSOENTFCT_{0}_ALIAS.ENTITYID ", HierarchyObj.m_RelationshipName);
                         foreach (string column in parentColumns)
                         {
-                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(new char[] { ' ' }));
+                            TEWithREWhereClause.AppendFormat(", {0}_ALIAS.{1} ", parentObject.m_EveryOneUserTableName, column.Replace("NUMERIC", "").TrimStart(' '));
                         }
                         TEWithREWhereClause.AppendFormat("FROM GARLANO_ASSOENTITYFACET ASSOENTFCT_{0}_ALIAS ", HierarchyObj.m_RelationshipName);
                         TEWithREWhereClause.AppendFormat("INNER JOIN @{0} {0}_ALIAS ", parentObject.m_EveryOneUserTableName);
@@ -181,8 +181,8 @@ namespace Welbeza.DataAccessLayer
                 tableVariableName.AppendFormat("{0}{1}", HierarchyObj.m_RelationshipName, HierarchyObj.m_ActualTagID);
                 if (parentHasTableVariable)
                 {
-                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, {3}) ", new object[] { tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList });
-                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, {3}) ", new object[] { tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList.Replace("NUMERIC", "") });
+                    TEWithREWhereClause.AppendFormat(" DECLARE @{0} TABLE ({1}{2} NUMERIC, {3}) ", tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList);
+                    TEWithREWhereClause.AppendFormat("INSERT INTO @{0} ({1}{2}, {3}) ", tableVariableName, HierarchyObj.m_RelationshipName, HierarchyObj.m_RelatedObjectLevel, parentObject.m_ColumnList.Replace("NUMERIC", ""));
                     StringBuilder outerSelect = new StringBuilder();
                     StringBuilder innerSelect = new StringBuilder();
                     StringBuilder countFromClause = new StringBuilder(200);
@@ -190,13 +190,13 @@ namespace Welbeza.DataAccessLayer
                     innerSelect.AppendFormat("SELECT {0}_ALIAS.{1} ", intermediateTableName, relatedIDColumn);
                     foreach (string parentColumn in parentColumns)
                     {
-                        string columnName = parentColumn.Replace("NUMERIC", "").TrimStart(new char[] { ' ' });
+                        string columnName = parentColumn.Replace("NUMERIC", "").TrimStart(' ');
                         outerSelect.AppendFormat(", {0} ", columnName);
                         innerSelect.AppendFormat(", {0}_ALIAS.{1} ", intermediateTableName, columnName);
                     }
                     // Without explicit sort fields, the last parent column is the default
                     // row_number order and the join key to the base table.
-                    string lastColumnName = parentColumns[parentColumns.Length - 1].Replace("NUMERIC", "").TrimStart(new char[] { ' ' });
+                    string lastColumnName = parentColumns[parentColumns.Length - 1].Replace("NUMERIC", "").TrimStart(' ');
                     outerSelect.Append(" from ( ");
                     string sortColumns = null;
                     string outerOrderBy = null;
@@ -235,7 +235,7 @@ namespace Welbeza.DataAccessLayer
                         TEWithREWhereClause.Append(innerSelect.ToString());
                         // The base table is joined so that sort columns taken from
                         // m_TableName_ALIAS can be resolved inside the paged subquery.
-                        TEWithREWhereClause.AppendFormat(" inner join {0} {0}_ALIAS on {1}_ALIAS.{2} = {0}_ALIAS.{3}", new object[] { HierarchyObj.m_TableName, ProcessedFilterTableVariableName, lastColumnName, HierarchyObj.m_PrimaryKeyName });
+                        TEWithREWhereClause.AppendFormat(" inner join {0} {0}_ALIAS on {1}_ALIAS.{2} = {0}_ALIAS.{3}", HierarchyObj.m_TableName, ProcessedFilterTableVariableName, lastColumnName, HierarchyObj.m_PrimaryKeyName);
                         TEWithREWhereClause.Append(" ) as TEOBJECTWITHROWNUMBERS ");
                         // BETWEEN is inclusive at both ends, so startRecord and endRecord are the
                         // first and last row numbers of the page.
@@ -347,7 +347,7 @@ namespace Welbeza.DataAccessLayer
                                                 // primary key column, which need not be
                                                 // FILTEREDOBJID for the base filters.
                                                 combinedQuery.AppendFormat("SELECT {1}.FILTEREDOBJID FROM {0} {1} ", firstOperand.m_TableVariableName, firstOperandAlias);
-                                                combinedQuery.AppendFormat("INNER JOIN {0} {1} ON {1}.{2} = {3}.{4}", new object[] { secondOperand.m_TableVariableName, secondOperandAlias, secondOperand.m_TableVariablePrimaryKey, firstOperandAlias, firstOperand.m_TableVariablePrimaryKey });
+                                                combinedQuery.AppendFormat("INNER JOIN {0} {1} ON {1}.{2} = {3}.{4}", secondOperand.m_TableVariableName, secondOperandAlias, secondOperand.m_TableVariablePrimaryKey, firstOperandAlias, firstOperand.m_TableVariablePrimaryKey);
                                                 break;
                                             }
                                         case "OR":
