@@ -38,10 +38,8 @@ namespace Welbeza.DataAccessLayer
                 // Creating a sorted list out of schema xml.
                 if (SchemaNodes != null)
                 {
-                    System.Xml.XmlNode SchemaNode = null;
-                    foreach (System.Xml.XmlNode SchemaNode_loopVariable in SchemaNodes)
+                    foreach (System.Xml.XmlNode SchemaNode in SchemaNodes)
                     {
-                        SchemaNode = SchemaNode_loopVariable;
                         oSortedListFields.Add(SchemaNode.SelectSingleNode("FIELDNAME").InnerText.Trim().ToUpper(), SchemaNode.SelectSingleNode("FIELDTYPE").InnerText.Trim().ToUpper());
                     }
                     return oSortedListFields;
