@@ -677,7 +677,7 @@ namespace Welbeza.DataAccessLayer
             // The counter is incremented first, and the new value is then both stored and
             // returned, for example a count of 4 gives 5. No value is handed out twice within one
             // instance. A null return means no error.
-            UniqueID = (int_UniqueIDCount) = int_UniqueIDCount + 1;
+            UniqueID = int_UniqueIDCount = int_UniqueIDCount + 1;
             return null;
         }
     }

@@ -16,7 +16,7 @@ namespace Welbeza.DataAccessLayer
         private OMError PrepareTableVariable(string FilterID, HierarchyObject HierarchyObj, List<TableVariableCollection> TableVariableCollectionListObj , ref string TableVariableName)
         {
             XmlNode     TypeDetailsNode                     = null;
-            XmlNode     TypeDetailsNode2                    = null;
+            XmlNode     FilterPrimaryKeyNode                = null;
 
             OMError     ErrorObj                            = null;
 
@@ -240,7 +240,7 @@ namespace Welbeza.DataAccessLayer
                         return ErrorObj;
                     }
 
-                    TypeDetailsNode2 = TypeDetailsNode.SelectSingleNode("PRIMARYKEY");
+                    FilterPrimaryKeyNode = TypeDetailsNode.SelectSingleNode("PRIMARYKEY");
 
                     if (FilterBaseTypeName == "RelatedEntity")
                     {
@@ -279,11 +279,11 @@ namespace Welbeza.DataAccessLayer
 
                         if (RelatedPropertyName == "CONTAINSID")
                         {
-                            QueryString.AppendFormat("INNER JOIN {0} ON ASSEMBLY{1}.CONTAINSID = {2}.{3} ", FilterTypeName, FilterID, FilterTypeName, TypeDetailsNode2.InnerText);
+                            QueryString.AppendFormat("INNER JOIN {0} ON ASSEMBLY{1}.CONTAINSID = {2}.{3} ", FilterTypeName, FilterID, FilterTypeName, FilterPrimaryKeyNode.InnerText);
                         }
                         else
                         {
-                            QueryString.AppendFormat("INNER JOIN {0} ON ASSEMBLY{1}.CONTAINERID = {2}.{3}  ", FilterTypeName, FilterID, FilterTypeName, TypeDetailsNode2.InnerText);
+                            QueryString.AppendFormat("INNER JOIN {0} ON ASSEMBLY{1}.CONTAINERID = {2}.{3}  ", FilterTypeName, FilterID, FilterTypeName, FilterPrimaryKeyNode.InnerText);
                         }
 
                         StrBuildObj = new StringBuilder();
@@ -333,11 +333,11 @@ namespace Welbeza.DataAccessLayer
 
                         if (RelatedPropertyName == "CONTAINSID")
                         {
-                            QueryString.AppendFormat("INNER JOIN {0} ON ASSEMBLY{1}.CONTAINSID = {2}.{3} ", FilterTypeName, FilterID, FilterTypeName, TypeDetailsNode2.InnerText);
+                            QueryString.AppendFormat("INNER JOIN {0} ON ASSEMBLY{1}.CONTAINSID = {2}.{3} ", FilterTypeName, FilterID, FilterTypeName, FilterPrimaryKeyNode.InnerText);
                         }
                         else
                         {
-                            QueryString.AppendFormat("INNER JOIN {0} ON ASSEMBLY{1}.CONTAINERID = {2}.{3}  ", FilterTypeName, FilterID, FilterTypeName, TypeDetailsNode2.InnerText);
+                            QueryString.AppendFormat("INNER JOIN {0} ON ASSEMBLY{1}.CONTAINERID = {2}.{3}  ", FilterTypeName, FilterID, FilterTypeName, FilterPrimaryKeyNode.InnerText);
                         }
 
                         StrBuildObj = new StringBuilder();
@@ -360,7 +360,7 @@ namespace Welbeza.DataAccessLayer
 
                         FilterTypeName = "ALFCT_" + TypeDetailsNode.SelectSingleNode("TYPENAME").InnerText;
 
-                        QueryString.AppendFormat("INNER JOIN {0} ON ASSOENTFCT{1}.FACETID = {2}.{3} ", FilterTypeName, FilterID, FilterTypeName, TypeDetailsNode2.InnerText);
+                        QueryString.AppendFormat("INNER JOIN {0} ON ASSOENTFCT{1}.FACETID = {2}.{3} ", FilterTypeName, FilterID, FilterTypeName, FilterPrimaryKeyNode.InnerText);
 
                         StrBuildObj = new StringBuilder();
 
@@ -383,7 +383,7 @@ namespace Welbeza.DataAccessLayer
                         FilterTypeName = "ALENT_" + TypeDetailsNode.SelectSingleNode("TYPENAME").InnerText;
 
 
-                        QueryString.AppendFormat("INNER JOIN {0} ON ASSOENTFCT{1}.ENTITYID = {2}.{3} ", FilterTypeName, FilterID, FilterTypeName, TypeDetailsNode2.InnerText);                        
+                        QueryString.AppendFormat("INNER JOIN {0} ON ASSOENTFCT{1}.ENTITYID = {2}.{3} ", FilterTypeName, FilterID, FilterTypeName, FilterPrimaryKeyNode.InnerText);                        
 
                         StrBuildObj = new StringBuilder();
 
